@@ -1,0 +1,47 @@
+using System;
+using System.ComponentModel;
+
+namespace TorroTia
+{
+    public abstract class AppInfo
+    {
+        public static string regcode;
+
+        public static string ProductName { get; set; } = "BelvoTo Executor";
+        public static string ProductVersion { get; set; } = "1.0.0";
+        public static event PropertyChangedEventHandler StaticPropertyChanged;
+        /// <summary>
+        /// Raised with a null sender because the members are static; nothing in the shown code
+        /// calls it, so static bindings get no updates from here.
+        /// </summary>
+        private static void OnStaticPropertyChanged(Object propertyName) {
+            PropertyChangedEventHandler t = StaticPropertyChanged;
+            if (t == null)
+                return;
+            t(null, new PropertyChangedEventArgs((string)propertyName));
+        }
+        private static string caption = "";
+        /// <summary>
+        /// Null is stored as an empty string, so readers of Caption never see null.
+        /// </summary>
+        public static string Caption { get { return caption ?? ""; } set { caption = value ?? ""; } }
+        public static string LicenseType { get; set; }
+        public static bool IsActivated { get; set; } = false;
+        public static string ActivateButtonText { get; set; }
+        public static bool IsActivateButtonVisible { get; set; }
+        public static string StatusCaption { get; set; }
+
+        public static string Copyright {
+            get {
+                // Built from the local clock on every read, so the year changes with no restart.
+                DateTime now = DateTime.Now;
+                return string.Format("Copyright © {0}", now.Year);
+            }
+        }
+
+
+        public static int PIN1 = 427;
+        public static int PIN2 = 428;
+        public static int PIN3 = 429;
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+using System.Windows;
+using System.Windows.Data;
+
+namespace TorroTia
+{
+    public class BoolInvertToVisibilityConverter: IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            // Anything that is not a bool, null included, is shown rather than hidden.
+            if (!(value is bool)) return  Visibility.Visible; else {
+                bool v =(bool) value;
+                return (v?Visibility.Collapsed:Visibility.Visible);
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            // One-way only: changes from the target never write back to the source.
+            return Binding.DoNothing;
+        }
+    }
+}
