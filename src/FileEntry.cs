@@ -159,6 +159,18 @@ namespace TorroTia
             [MethodImpl(MethodImplOptions.NoInlining)] set { _finalOutputPassword = value; OnPropertyChanged(nameof(FinalOutputPassword)); }
         }
 
+        private bool _isRootExpanded;
+        public bool IsRootExpanded
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)] get => _isRootExpanded;
+            [MethodImpl(MethodImplOptions.NoInlining)] set { _isRootExpanded = value; OnPropertyChanged(nameof(IsRootExpanded)); }
+        }
+
+        /// <summary>
+        /// The text encoding of the source; unset means it is detected.
+        /// </summary>
+        public System.Text.Encoding Encoding { get; set; }
+
         public event PropertyChangedEventHandler PropertyChanged;
         /// <summary>
         /// Public so derived values such as HasEnteredPassword or IsPasswordMatch can be refreshed

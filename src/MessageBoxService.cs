@@ -14,6 +14,6 @@ namespace TorroTia
 
         public MessageBoxResultEx Show(string title, string message,
             MessageBoxButtons buttons)
-            => MessageBoxEx.Show(Owner, title, message, buttons);
+            => StyledMessageBox.Show(Owner, title, message, buttons);
     }
 }

@@ -27,7 +27,7 @@ namespace TorroTia.Services
         private static readonly object _csvLock = new object();
 
         /// <summary>
-        /// Converts through a temporary PDF that is then restyled into OutputDir. Every file that
+        /// Converts through a temporary PDF that is then restyled into OutputPath. Every file that
         /// gets past the format check adds exactly one CSV row, either Success or Failed.
         /// </summary>
         public static void ConvertToPdf(FileEntry file, OutputSettingsControlViewModel settings, int fileIndex)
@@ -66,16 +66,16 @@ namespace TorroTia.Services
             }
 
             // STEP 2: Apply Page Settings and record the result
-            if (!Directory.Exists(settings.OutputDir))
+            if (!Directory.Exists(settings.OutputPath))
             {
-                Directory.CreateDirectory(settings.OutputDir);
+                Directory.CreateDirectory(settings.OutputPath);
             }
 
             // One report per output folder, shared by every file written there.
-            string csvPath = Path.Combine(settings.OutputDir, "ConversionReport.csv");
+            string csvPath = Path.Combine(settings.OutputPath, "ConversionReport.csv");
             // The output name is the source's base name, so sources with the same name from
             // different folders map to the same output path.
-            string finalPdf = Path.Combine(settings.OutputDir, Path.GetFileNameWithoutExtension(file.FilePath) + ".pdf");
+            string finalPdf = Path.Combine(settings.OutputPath, Path.GetFileNameWithoutExtension(file.FilePath) + ".pdf");
 
             // Any exception while restyling or saving is recorded as Failed and not rethrown, so
             // the caller cannot tell success from failure.
@@ -198,12 +198,12 @@ namespace TorroTia.Services
             PdfDocument document = new PdfDocument(tempPdf);
             // The counter advances only on pages that get a number. For example, start 1 with
             // increment 2 gives 1, 3, 5.
-            int pageNumber = s.PageNumberStart;
+            int pageNumber = s.BatesStart;
 
             foreach (PdfPage page in document.Pages)
             {
                 // Orientation and margins
-                page.PageInfo.IsLandscape = string.Equals(s.PageOrientation, "Landscape", StringComparison.OrdinalIgnoreCase);
+                page.PageInfo.IsLandscape = string.Equals(s.Orientation, "Landscape", StringComparison.OrdinalIgnoreCase);
                 // Only "Landscape", matched case-insensitively, gives landscape. Any other value,
                 // including null, gives portrait.
                 Aspose.Pdf.PageInfo pageInfo = page.PageInfo;
@@ -217,21 +217,21 @@ namespace TorroTia.Services
                 // textState stays null when fonts are off or no font is found. Stamps then keep
                 // their default font but still get the size and colour.
                 PdfState textState = null;
-                if (s.IsFontEnabled)
+                if (s.UseFontSettings)
                 {
-                    PdfF baseFont = Aspose.Pdf.Text.FontRepository.FindFont(s.DisplayFont);
+                    PdfF baseFont = Aspose.Pdf.Text.FontRepository.FindFont(s.FontName);
                     if (baseFont != null)
                     {
                         textState = new PdfState();
                         textState.Font = baseFont;
                         textState.FontSize = s.FontSize;
                         // Body text and every stamp take their colour from HeaderFontColor.
-                        textState.ForegroundColor = GetColor(s.HeaderFontColor);
+                        textState.ForegroundColor = GetColor(s.FontColor);
                     }
                 }
 
                 // Restyle the existing text, keeping bold and italic
-                if (s.IsFontEnabled && textState != null)
+                if (s.UseFontSettings && textState != null)
                 {
                     // Restyling runs only when a font was found, so the FindFont call inside the
                     // loop repeats that same lookup.
@@ -245,9 +245,9 @@ namespace TorroTia.Services
                             // italic matches neither and becomes Regular.
                             bool isB = tf.TextState.FontStyle == Aspose.Pdf.Text.FontStyles.Bold;
                             bool isI = tf.TextState.FontStyle == Aspose.Pdf.Text.FontStyles.Italic;
-                            tf.TextState.Font = Aspose.Pdf.Text.FontRepository.FindFont(s.DisplayFont);
+                            tf.TextState.Font = Aspose.Pdf.Text.FontRepository.FindFont(s.FontName);
                             tf.TextState.FontSize = s.FontSize;
-                            tf.TextState.ForegroundColor = GetColor(s.HeaderFontColor);
+                            tf.TextState.ForegroundColor = GetColor(s.FontColor);
                             if (isB) tf.TextState.FontStyle = Aspose.Pdf.Text.FontStyles.Bold;
                             else if (isI) tf.TextState.FontStyle = Aspose.Pdf.Text.FontStyles.Italic;
                             else tf.TextState.FontStyle = Aspose.Pdf.Text.FontStyles.Regular;
@@ -257,7 +257,7 @@ namespace TorroTia.Services
                 }
 
                 // Header
-                if (s.IsHeaderEnabled && !string.IsNullOrWhiteSpace(s.HeaderText))
+                if (s.UseHeader && !string.IsNullOrWhiteSpace(s.HeaderText))
                 {
                     PdfStamp header = new PdfStamp(s.HeaderText);
                     header.HorizontalAlignment = Aspose.Pdf.HorizontalAlignment.Center;
@@ -265,38 +265,38 @@ namespace TorroTia.Services
                     // The header sits 10 units from the top edge; the footer uses the same gap at
                     // the bottom.
                     header.TopMargin = 10;
-                    if (s.IsFontEnabled)
+                    if (s.UseFontSettings)
                     {
                         if (textState != null) header.TextState.Font = textState.Font;
                         header.TextState.FontSize = s.FontSize;
-                        header.TextState.ForegroundColor = GetColor(s.HeaderFontColor);
+                        header.TextState.ForegroundColor = GetColor(s.FontColor);
                     }
                     page.AddStamp(header);
                 }
 
                 // Footer
-                if (s.IsFooterEnabled && !string.IsNullOrWhiteSpace(s.FooterText))
+                if (s.UseFooter && !string.IsNullOrWhiteSpace(s.FooterText))
                 {
                     PdfStamp footer = new PdfStamp(s.FooterText);
                     footer.HorizontalAlignment = Aspose.Pdf.HorizontalAlignment.Center;
                     footer.VerticalAlignment = Aspose.Pdf.VerticalAlignment.Bottom;
                     footer.BottomMargin = 10;
-                    if (s.IsFontEnabled)
+                    if (s.UseFontSettings)
                     {
                         if (textState != null) footer.TextState.Font = textState.Font;
                         footer.TextState.FontSize = s.FontSize;
-                        footer.TextState.ForegroundColor = GetColor(s.HeaderFontColor);
+                        footer.TextState.ForegroundColor = GetColor(s.FontColor);
                     }
                     page.AddStamp(footer);
                 }
 
                 // Page numbers
-                if (s.IsPageNoEnabled)
+                if (s.UseBates)
                 {
                     PdfStamp pageStamp = new PdfStamp(pageNumber.ToString());
                     // The position must match one of the four strings exactly, including case and
                     // spacing. Any other value leaves the stamp's default alignment and margins.
-                    string position = s.PageNumberPosition;
+                    string position = s.BatesPosition;
                     if (position == "Top Left")
                     {
                         pageStamp.HorizontalAlignment = Aspose.Pdf.HorizontalAlignment.Left;
@@ -325,18 +325,18 @@ namespace TorroTia.Services
                         pageStamp.BottomMargin = 30;
                         pageStamp.RightMargin = 30;
                     }
-                    if (s.IsFontEnabled)
+                    if (s.UseFontSettings)
                     {
                         if (textState != null) pageStamp.TextState.Font = textState.Font;
                         pageStamp.TextState.FontSize = s.FontSize;
-                        pageStamp.TextState.ForegroundColor = GetColor(s.HeaderFontColor);
+                        pageStamp.TextState.ForegroundColor = GetColor(s.FontColor);
                     }
                     page.AddStamp(pageStamp);
-                    pageNumber += s.PageNumberIncrement;
+                    pageNumber += s.BatesIncrement;
                 }
 
                 // Date stamp
-                if (s.IsDateEnabled)
+                if (s.UseDateStamp)
                 {
                     DateTime now = DateTime.Now;
                     // DateFormat goes straight to DateTime.ToString. An invalid format throws, and
@@ -371,23 +371,23 @@ namespace TorroTia.Services
                         dateStamp.BottomMargin = 30;
                         dateStamp.RightMargin = 30;
                     }
-                    if (s.IsFontEnabled)
+                    if (s.UseFontSettings)
                     {
                         if (textState != null) dateStamp.TextState.Font = textState.Font;
                         dateStamp.TextState.FontSize = s.FontSize;
-                        dateStamp.TextState.ForegroundColor = GetColor(s.HeaderFontColor);
+                        dateStamp.TextState.ForegroundColor = GetColor(s.FontColor);
                     }
                     page.AddStamp(dateStamp);
                 }
 
-                if (!LicenseManager.IsActivated)
+                if (!AppInfo.IsActivated)
                 {
                     AddWatermark(document);
                 }
 
-                if (s.IsPasswordEnabled)
+                if (s.AddPasswordOnOutput)
                 {
-                    string password = file.Password;
+                    string password = file.OutputPasswordRaw;
                     // This permission set applies only when encryption actually runs.
                     Aspose.Pdf.Permissions permissions = Aspose.Pdf.Permissions.PrintDocument
                         | Aspose.Pdf.Permissions.ModifyContent

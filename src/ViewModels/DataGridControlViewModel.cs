@@ -149,16 +149,16 @@ namespace TorroTia.ViewModels
                         PasswordStatus isProtectedPassword = GetPasswordProtectionStatus(path);
 
                         FileEntry entry = new FileEntry();
-                        entry.Filename = Path.GetFileName(path);
-                        entry.FullPath = path;
+                        entry.FileName = Path.GetFileName(path);
+                        entry.FilePath = path;
                         // Bytes are converted to megabytes by dividing by 1024 twice, so 5,242,880
                         // bytes becomes 5.0.
                         entry.Size = (new FileInfo(path).Length) / 1024.0f / 1024.0f;
                         // This holds the PasswordStatus name as text, such as "PasswordProtected".
-                        entry.Modified = isProtectedPassword.ToString();
+                        entry.Status = isProtectedPassword.ToString();
                         // Only PasswordProtected sets the flag, so CannotDetermine leaves it
                         // false.
-                        entry.isProtectedWithPassword = isProtectedPassword == PasswordStatus.PasswordProtected;
+                        entry.IsPasswordRequired = isProtectedPassword == PasswordStatus.PasswordProtected;
 
                         Application.Current.Dispatcher.Invoke(() => FileList.Add(entry));
                     }
@@ -222,11 +222,11 @@ namespace TorroTia.ViewModels
                                 PasswordStatus isProtectedPassword = GetPasswordProtectionStatus(path);
 
                                 FileEntry entry = new FileEntry();
-                                entry.Filename = Path.GetFileName(path);
-                                entry.FullPath = path;
+                                entry.FileName = Path.GetFileName(path);
+                                entry.FilePath = path;
                                 entry.Size = (new FileInfo(path).Length) / 1024.0f / 1024.0f;
-                                entry.Modified = isProtectedPassword.ToString();
-                                entry.isProtectedWithPassword = isProtectedPassword == PasswordStatus.PasswordProtected;
+                                entry.Status = isProtectedPassword.ToString();
+                                entry.IsPasswordRequired = isProtectedPassword == PasswordStatus.PasswordProtected;
                                 FileList.Add(entry);
                             }
                         });

@@ -52,7 +52,7 @@ namespace TorroTia.ViewModels
             // Unregistered runs are capped at five files; TotalCount must match the cap in
             // ExportOrReplaceFile, or the progress bar never reaches 100 (e.g. 8 files, cap 5: 5/5
             // = 100%).
-            if (!App.IsRegistered)
+            if (!AppInfo.IsActivated)
             {
                 if (files.Count < 5)
                 {
@@ -63,7 +63,7 @@ namespace TorroTia.ViewModels
                     TotalCount = 5;
                 }
             }
-            else if (App.IsRegistered)
+            else if (AppInfo.IsActivated)
             {
                 TotalCount = files.Count;
             }
@@ -182,8 +182,8 @@ namespace TorroTia.ViewModels
             await task;
             IsExportCompleted = true;
             ProgressText = "文档导出已完成";
-            _messageBoxService.Show("文档导出任务已完成!", "提示", MessageBoxButtons.Ok);
-            MainWindowViewModel.Instance.StatusText = "就绪";
+            _messageBoxService.Show("提示", "文档导出任务已完成!", MessageBoxButtons.Ok);
+            MainWindowViewModel.Instance.FooterInfoText = "就绪";
         }
 
         /// <summary>
@@ -194,7 +194,7 @@ namespace TorroTia.ViewModels
             // i is both the attempt counter for the licence cap and the index handed to
             // ReplaceContent.
             int i = 0;
-            MainWindowViewModel.Instance.StatusText = "正在导出文档,请勿关闭程序...";
+            MainWindowViewModel.Instance.FooterInfoText = "正在导出文档,请勿关闭程序...";
             foreach (var entry in selectedFiles)
             {
                 // Cancellation is checked only between files; a file already being processed runs
@@ -205,14 +205,14 @@ namespace TorroTia.ViewModels
                 }
                 // Stops after the fifth file for unregistered use; i counts files already
                 // attempted, so files at positions 0 to 4 are processed.
-                if (!App.IsRegistered && i == 5)
+                if (!AppInfo.IsActivated && i == 5)
                 {
                     break;
                 }
                 var exportItem = new ExportItem()
                 {
-                    FileName = entry.FileName,
-                    Message = "正在进行转换..."
+                    SourcePath = entry.FilePath,
+                    Status = "正在进行转换..."
                 };
                 // ExportList is bound to the UI and may only be changed on the UI thread, so the
                 // add is marshalled through the dispatcher while the loop itself runs on a worker
@@ -226,7 +226,7 @@ namespace TorroTia.ViewModels
                 {
                     ProgressText = $"已导出 {entry.FileName}";
                     // 调用替换方法
-                    TorroTiaManager.ReplaceContent(entry, settings, i);
+                    ExportService.ConvertToPdf(entry, settings, i);
                     exportItem.Status = "处理成功";
                     SuccessCount = SuccessCount + 1;
                 }

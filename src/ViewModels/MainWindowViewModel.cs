@@ -19,6 +19,11 @@ namespace TorroTia.ViewModels
     /// </summary>
     public class MainWindowViewModel : INotifyPropertyChanged
     {
+        /// <summary>
+        /// The running wizard, set by the constructor, so the export can report its state.
+        /// </summary>
+        public static MainWindowViewModel Instance { get; private set; }
+
         const string BackText = "Wstecz";
         const string CancelExportText = "Anuluj";
         const string NewExportText = "Nowy eksport";
@@ -113,6 +118,11 @@ namespace TorroTia.ViewModels
             }
 
         }
+        public string OutputStatusMessage
+        {
+            get => _outputStatusMessage;
+            set { _outputStatusMessage = value; OnPropertyChanged(nameof(OutputStatusMessage)); }
+        }
         public string WindowTitle
         {
             get =>_windowTitle;
@@ -155,17 +165,18 @@ namespace TorroTia.ViewModels
 
         public MainWindowViewModel(IMessageBoxService messageBoxService, IWindowService windowService)
         {
-            NextButtonText = LicenseInfoApp.NextText;
+            Instance = this;
+            NextButtonText = AppInfo.NextText;
             // Back starts with the "next" caption but stays hidden until step 2 sets the back
             // caption.
-            BackButtonText = LicenseInfoApp.NextText;
+            BackButtonText = AppInfo.NextText;
             IsNextEnabled = true;
 
             _messageBoxService = messageBoxService;
             _windowService = windowService;
-            WindowTitle = LicenseInfoApp.SubtitleFullAppText;
-            ActivateButtonText = LicenseInfoApp.ActivateText;
-            IsActivateButtonVisible = LicenseInfoApp.IsTrial;
+            WindowTitle = AppInfo.WindowTitle;
+            ActivateButtonText = AppInfo.ActivateButtonText;
+            IsActivateButtonVisible = !AppInfo.IsActivated;
             IsBackVisible = false;
             CurrentView = new DataGridControl { DataContext = DataGridVM };
             _nextCommand = new RelayCommand(OnNextClicked, null);
@@ -181,14 +192,14 @@ namespace TorroTia.ViewModels
         {
             // The arguments 0 and 3 are passed as they stand, to format the licence end date for
             // the title.
-            var dt = LicenseInfoApp.UpdatedDataAsText(LicenseInfoApp.LicenseValidTo, 0, 3);
-            var licenseType = LicenseInfoApp.LicenseType;
+            var dt = AppInfo.UpdatedDataAsText(AppInfo.LicenseValidTo, 0, 3);
+            var licenseType = AppInfo.LicenseType;
 
             // License types are matched as exact strings. Any value other than Trial, Subscription
             // or Full falls through to the expired title and offers purchase.
             if (licenseType == "Trial")
             {
-                WindowTitle = LicenseInfoApp.ProductName + " - " + dt + " (wersja próbna)";
+                WindowTitle = AppInfo.ProductName + " - " + dt + " (wersja próbna)";
                 ActivateButtonText = "Aktywuj";
                 IsActivateButtonVisible = true;
                 return;
@@ -196,7 +207,7 @@ namespace TorroTia.ViewModels
 
             if (licenseType == "Subscription")
             {
-                WindowTitle = LicenseInfoApp.ProductName + " - " + dt + " (subskrypcja)";
+                WindowTitle = AppInfo.ProductName + " - " + dt + " (subskrypcja)";
                 ActivateButtonText = "Aktywuj";
                 IsActivateButtonVisible = true;
                 return;
@@ -204,13 +215,13 @@ namespace TorroTia.ViewModels
 
             if (licenseType == "Full")
             {
-                WindowTitle = LicenseInfoApp.ProductName + " - " + dt + " (wersja pełna)";
+                WindowTitle = AppInfo.ProductName + " - " + dt + " (wersja pełna)";
                 ActivateButtonText = "";
                 IsActivateButtonVisible = false;
                 return;
             }
 
-            WindowTitle = LicenseInfoApp.ProductName + " - " + dt + " (licencja wygasła)";
+            WindowTitle = AppInfo.ProductName + " - " + dt + " (licencja wygasła)";
             ActivateButtonText = "Kup licencję";
             IsActivateButtonVisible = true;
         }
@@ -241,7 +252,7 @@ namespace TorroTia.ViewModels
         void ActivateLicense()
         {
             // The title and buttons are refreshed only when the activation window reports success.
-            if (_windowService.ShowActivationWindow())
+            if (_windowService.ShowActivateDialog())
             {
                 ApplyLicenseToUI();
             }
@@ -255,7 +266,7 @@ namespace TorroTia.ViewModels
                 // failure to start it is swallowed, so the button then does nothing.
                 var psi = new ProcessStartInfo
                 {
-                    FileName = LicenseInfoApp.AboutUsUrl,
+                    FileName = AppInfo.AboutUsUrl,
                     UseShellExecute = true
                 };
                 Process.Start(psi);
@@ -268,7 +279,7 @@ namespace TorroTia.ViewModels
 
         void OpenBuyWindow()
         {
-            _windowService.ShowBuyWindow();
+            _windowService.ShowAboutDialog();
         }
 
         void OpenHelp()
@@ -277,7 +288,7 @@ namespace TorroTia.ViewModels
             {
                 var psi = new ProcessStartInfo
                 {
-                    FileName = LicenseInfoApp.HelpUrl,
+                    FileName = AppInfo.HelpUrl,
                     UseShellExecute = true
                 };
                 Process.Start(psi);
@@ -294,7 +305,7 @@ namespace TorroTia.ViewModels
             {
                 var psi = new ProcessStartInfo
                 {
-                    FileName = LicenseInfoApp.SupportUrl,
+                    FileName = AppInfo.SupportUrl,
                     UseShellExecute = true
                 };
                 Process.Start(psi);
@@ -313,7 +324,7 @@ namespace TorroTia.ViewModels
             // An encrypted file with a null or empty password counts as missing a password. ToList
             // takes a snapshot, so removing from FileList below does not disturb the enumeration.
             var filesWithoutPassword = DataGridVM.FileList
-                .Where(f => f.IsEncrypted && string.IsNullOrEmpty(f.Password))
+                .Where(f => f.IsPasswordRequired && string.IsNullOrEmpty(f.PasswordRaw))
                 .ToList();
 
             if (!filesWithoutPassword.Any())
@@ -323,7 +334,7 @@ namespace TorroTia.ViewModels
 
             var message = "Niektóre zaszyfrowane pliki nie mają podanego hasła. Pominąć te pliki?";
             // Any answer other than SkipFiles keeps the wizard on step 1 with the list unchanged.
-            if (_messageBoxService.ShowMessageBox(message, "Brak haseł", MessageBoxButtons.SkipEnterPassword) != MessageBoxResultEx.SkipFiles)
+            if (_messageBoxService.Show("Brak haseł", message, MessageBoxButtons.SkipEnterPassword) != MessageBoxResultEx.SkipFiles)
             {
                 return false;
             }
@@ -339,14 +350,12 @@ namespace TorroTia.ViewModels
         void NextStep()
         {
 
-            // The message box arguments in this method are passed in differing orders. Keep each
-            // call as it is when editing.
             switch (_navStep)
             {
                 case 1:
                     if (DataGridVM.FileList.Count == 0)
                     {
-                        _messageBoxService.ShowMessageBox("Brak plików", "Brak plików do przetworzenia.", MessageBoxButtons.Ok);
+                        _messageBoxService.Show("Brak plików", "Brak plików do przetworzenia.", MessageBoxButtons.Ok);
                         return;
                     }
                     if (!ConfirmFilesWithoutPassword())
@@ -358,26 +367,26 @@ namespace TorroTia.ViewModels
                     // restores it, so later changes to FileList do not lose the removed entries.
                     _originalFileList = DataGridVM.FileList.Select(f => new FileEntry
                     {
-                        Path = f.Path,
+                        FilePath = f.FilePath,
                         FileName = f.FileName,
-                        IsEncrypted = f.IsEncrypted,
-                        Password = f.Password,
-                        FileSize = f.FileSize
+                        IsPasswordRequired = f.IsPasswordRequired,
+                        PasswordRaw = f.PasswordRaw,
+                        Size = f.Size
                     }).ToList();
 
                     // The throwaway instance only builds the items. A separate instance keeps
                     // them, so Back from step 3 can show the same tree with its checkboxes intact.
-                    var treeItems = new TreeViewControlViewModel().BuildTree(DataGridVM.FileList.ToList());
+                    var treeItems = new TreeViewControlViewModel().BuildTreeModel(DataGridVM.FileList.ToList());
                     _selectionTreeVM = new TreeViewControlViewModel();
                     foreach (var item in treeItems)
                     {
-                        _selectionTreeVM.RootItems.Add(item);
+                        _selectionTreeVM.TreeItems.Add(item);
                     }
 
                     CurrentView = new TreeViewControl(_selectionTreeVM);
                     _navStep = 2;
                     IsBackVisible = true;
-                    NextButtonText = LicenseInfoApp.NextText;
+                    NextButtonText = AppInfo.NextText;
                     BackButtonText = BackText;
                     UpdateFooterInfo();
                     break;
@@ -392,14 +401,14 @@ namespace TorroTia.ViewModels
                         {
                             // Only checked leaf files count. Directories are excluded even when
                             // checked.
-                            var checkedItems = treeVM.RootItems
+                            var checkedItems = treeVM.TreeItems
                                 .SelectMany(FlattenTree)
-                                .Where(x => !x.IsDirectory && x.IsChecked)
+                                .Where(x => !x.IsFolder && x.IsChecked)
                                 .ToList();
 
                             if (checkedItems.Count == 0)
                             {
-                                _messageBoxService.ShowMessageBox("Brak zaznaczenia", "Nie zaznaczono żadnych plików do eksportu.", MessageBoxButtons.Ok);
+                                _messageBoxService.Show("Brak zaznaczenia", "Nie zaznaczono żadnych plików do eksportu.", MessageBoxButtons.Ok);
                                 return;
                             }
 
@@ -409,7 +418,7 @@ namespace TorroTia.ViewModels
                                 // Entries are matched by Path to the copies from step 1. A checked
                                 // item with no matching path is dropped silently. A path listed
                                 // twice maps to the first match.
-                                var entry = _originalFileList.FirstOrDefault(x => x.Path == item.Path);
+                                var entry = _originalFileList.FirstOrDefault(x => x.FilePath == item.Path);
                                 if (entry != null)
                                 {
                                     DataGridVM.FileList.Add(entry);
@@ -439,24 +448,24 @@ namespace TorroTia.ViewModels
                     {
                         // A common password overwrites NewPassword on every file, but only after
                         // it passes validation.
-                        if (PasswordVM.UseCommonPassword)
+                        if (PasswordVM.ApplySamePassword)
                         {
-                            if (!PasswordVM.IsCommonPasswordValid)
+                            if (!PasswordVM.IsGlobalValid)
                             {
-                                _messageBoxService.ShowMessageBox("Uwaga", "Podane hasło jest nieprawidłowe.", MessageBoxButtons.Ok);
+                                _messageBoxService.Show("Uwaga", "Podane hasło jest nieprawidłowe.", MessageBoxButtons.Ok);
                                 return;
                             }
                             foreach (var file in DataGridVM.FileList)
                             {
-                                file.NewPassword = PasswordVM.CommonPassword;
+                                file.OutputPasswordRaw = PasswordVM.GlobalOutputPasswordRaw;
                             }
                             StartExportStep5();
                             return;
                         }
 
-                        if (!PasswordVM.AreAllPasswordsSet)
+                        if (!PasswordVM.AreFilesValid)
                         {
-                            _messageBoxService.ShowMessageBox("Uwaga", "Nadaj pierw hasła do plików.", MessageBoxButtons.Ok);
+                            _messageBoxService.Show("Uwaga", "Nadaj pierw hasła do plików.", MessageBoxButtons.Ok);
                             return;
                         }
                         StartExportStep5();
@@ -465,7 +474,7 @@ namespace TorroTia.ViewModels
 
                     // When no selected output type takes a password, the export starts straight
                     // from the settings screen.
-                    if (!OutputSettingsVM.AnyClearPasswordFileTypeSelected)
+                    if (!OutputSettingsVM.AddPasswordOnOutput)
                     {
                         StartExportStep5();
                         UpdateFooterInfo();
@@ -477,14 +486,14 @@ namespace TorroTia.ViewModels
                     PasswordVM = new PasswordControlViewModel(DataGridVM.FileList, _messageBoxService);
                     CurrentView = new PasswordControl(PasswordVM) { DataContext = PasswordVM };
                     IsOnPasswordScreen = true;
-                    NextButtonText = LicenseInfoApp.NextText;
+                    NextButtonText = AppInfo.NextText;
                     BackButtonText = BackText;
                     FooterInfoText = "Podaj hasła, które mają zostać nadane eksportowanym plikom.";
                     break;
                 case 4:
                     // In step 4, Next opens the output folder through the shell. It is enabled
                     // only once the export reports completion, or after a cancel.
-                    Process.Start(OutputSettingsVM.OutputFolder);
+                    Process.Start(new ProcessStartInfo { FileName = OutputSettingsVM.OutputPath, UseShellExecute = true });
                     UpdateFooterInfo();
                     break;
             }
@@ -506,7 +515,7 @@ namespace TorroTia.ViewModels
                     CurrentView = new DataGridControl { DataContext = DataGridVM };
                     _navStep = 1;
                     IsBackVisible = false;
-                    NextButtonText = LicenseInfoApp.NextText;
+                    NextButtonText = AppInfo.NextText;
                     BackButtonText = "";
                     UpdateFooterInfo();
                     break;
@@ -515,7 +524,7 @@ namespace TorroTia.ViewModels
                     {
                         // Answering anything but Yes keeps the user on the password screen with
                         // the passwords in place.
-                        if (_messageBoxService.ShowMessageBox("Uwaga",
+                        if (_messageBoxService.Show("Uwaga",
                             "Powrót spowoduje usunięcie wprowadzonych haseł. Czy kontynuować?",
                             MessageBoxButtons.YesNo) != MessageBoxResultEx.Yes)
                         {
@@ -527,15 +536,14 @@ namespace TorroTia.ViewModels
                         // the password screen starts empty.
                         foreach (var file in DataGridVM.FileList)
                         {
-                            file.PasswordStatus = "";
-                            file.ExportStatus = "";
-                            file.NewPassword = null;
+                            file.Status = "";
+                            file.OutputPasswordRaw = null;
                         }
                         IsOnPasswordScreen = false;
                         CurrentView = new OutputSettingsControl { DataContext = OutputSettingsVM };
                         // The caption is recomputed from the settings rather than reading
                         // OutputSettingsVM.NextButtonText.
-                        NextButtonText = OutputSettingsVM.AnyClearPasswordFileTypeSelected ? LicenseInfoApp.NextText : LicenseInfoApp.StartExportText;
+                        NextButtonText = OutputSettingsVM.AddPasswordOnOutput ? AppInfo.NextText : AppInfo.StartExportText;
                         BackButtonText = BackText;
                         UpdateFooterInfo();
                         return;
@@ -548,7 +556,7 @@ namespace TorroTia.ViewModels
                         CurrentView = new TreeViewControl(_selectionTreeVM);
                     }
                     _navStep = 2;
-                    NextButtonText = LicenseInfoApp.NextText;
+                    NextButtonText = AppInfo.NextText;
                     BackButtonText = BackText;
                     UpdateFooterInfo();
                     break;
@@ -557,7 +565,7 @@ namespace TorroTia.ViewModels
                     // exporting, NewExportText after completion or cancel.
                     if (BackButtonText == CancelExportText)
                     {
-                        if (_messageBoxService.ShowMessageBox("Przerwać eksport?",
+                        if (_messageBoxService.Show("Przerwać eksport?",
                             "Czy na pewno chcesz przerwać eksport plików?",
                             MessageBoxButtons.YesNo) != MessageBoxResultEx.Yes)
                         {
@@ -574,11 +582,11 @@ namespace TorroTia.ViewModels
                             // Only rows still running or waiting are marked cancelled. Rows
                             // already finished keep their results. The status strings must match
                             // the ones the progress view model uses.
-                            foreach (var item in _exportProgressVm.Items.Where(x => x.Status == "W trakcie" || x.Status == "Oczekuje"))
+                            foreach (var item in _exportProgressVm.ExportList.Where(x => x.Status == "正在进行转换..." || x.Status == "正在处理..."))
                             {
                                 item.Status = "Anulowano";
                             }
-                            _exportProgressVm.Progress = 100d;
+                            _exportProgressVm.ProgressValue = 100d;
                         }
                         BackButtonText = NewExportText;
                         // Next is not re-enabled here. Opening the folder after a cancel depends
@@ -600,7 +608,7 @@ namespace TorroTia.ViewModels
                         CurrentView = new DataGridControl { DataContext = DataGridVM };
                         _navStep = 1;
                         IsBackVisible = false;
-                        NextButtonText = LicenseInfoApp.NextText;
+                        NextButtonText = AppInfo.NextText;
                         BackButtonText = "";
                         UpdateFooterInfo();
                     }
@@ -644,9 +652,9 @@ namespace TorroTia.ViewModels
         /// </summary>
         void StartExportStep5()
         {
-            if (!LicenseInfoApp.IsLicensed)
+            if (!AppInfo.IsActivated)
             {
-                _messageBoxService.ShowMessageBox("Informacja",
+                _messageBoxService.Show("Informacja",
                     "Program działa w wersji próbnej z ograniczeniami. Aby je usunąć, aktywuj licencję.",
                     MessageBoxButtons.Ok);
             }
@@ -669,9 +677,9 @@ namespace TorroTia.ViewModels
             // change that leaves Next enabled, Back switches to starting a new export.
             exportVM.PropertyChanged += (s, e) =>
             {
-                if (e.PropertyName == nameof(exportVM.IsCompleted))
+                if (e.PropertyName == nameof(exportVM.IsExportCompleted))
                 {
-                    IsNextEnabled = exportVM.IsCompleted;
+                    IsNextEnabled = exportVM.IsExportCompleted;
                 }
                 if (IsNextEnabled)
                 {
@@ -719,7 +727,7 @@ namespace TorroTia.ViewModels
         PasswordControlViewModel _passwordVM;
         OutputSettingsControlViewModel _outputSettingsVM;
 
-        string _windowTitle, _activateButtonText;
+        string _windowTitle, _activateButtonText, _outputStatusMessage;
 
         readonly IWindowService _windowService;
 

@@ -232,20 +232,20 @@ namespace TorroTia.ViewModels
                 {
                     _AddPasswordOnOutput = value;
                     NotifyPropertyChange("RealtimeChange");
-                    NotifyPropertyChange("RealtimeChange");
+                    NotifyPropertyChange(nameof(NextButtonText));
                 }
             }
         }
 
         /// <summary>
-        /// This is computed with no backing field. Its text follows NextEnabled at the moment it is
-        /// read, and no setter in this class raises a notification for it.
+        /// This is computed with no backing field. Its text follows AddPasswordOnOutput at the
+        /// moment it is read, and that setter raises its notification.
         /// </summary>
         public string NextButtonText
         {
             get
             {
-                if ( NextEnabled )
+                if ( AddPasswordOnOutput )
                     return "Next";
                 return "Skip";
             }

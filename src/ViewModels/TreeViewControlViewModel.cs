@@ -55,7 +55,7 @@ namespace TorroTia.ViewModels
 
                 // Checkbox nodes such as the single "Document" root are grouping nodes and never
                 // get a preview; null clears the selection without touching the current preview.
-                if (value != null && !value.HasCheckBox)
+                if (value != null && !value.IsFolder)
                     _ = LoadPreviewSafeAsync(value);
             }
         }
@@ -90,7 +90,7 @@ namespace TorroTia.ViewModels
                 // the same set is matched in IsTextPreviewExtension.
                 if (IsTextPreviewExtension(ext))
                 {
-                    browser.FilePath = item.Path;
+                    browser.LoadText(item.Path);
                 }
                 else
                 {
@@ -101,9 +101,9 @@ namespace TorroTia.ViewModels
                     // An empty message means success; a message means the conversion failed or the
                     // type is unsupported, and html is then null.
                     if (string.IsNullOrWhiteSpace(message))
-                        browser.HtmlContent = html;
+                        browser.LoadHtml(html);
                     else
-                        browser.ErrorMessage = message;
+                        browser.LoadError(message);
                 }
 
                 PreviewContent = browser;
@@ -439,8 +439,8 @@ namespace TorroTia.ViewModels
             var root = new TreeItem
             {
                 Name = "Document",
-                FullName = "Document",
-                HasCheckBox = true
+                Path = "Document",
+                IsFolder = true
             };
 
 
@@ -451,11 +451,11 @@ namespace TorroTia.ViewModels
 
                 var n = new TreeItem
                 {
-                    Name = f.Name,
-                    FullName = f.FullName,
-                    HasCheckBox = false,
-                    FileName = f.Path,
-                    IsLocked = f.Locked
+                    Name = f.FileName,
+                    Path = f.FilePath,
+                    IsFolder = false,
+                    PasswordProtected = f.IsPasswordRequired,
+                    Password = f.PasswordRaw
                 };
                 parent.Add(n);
             }

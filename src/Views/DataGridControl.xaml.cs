@@ -82,7 +82,7 @@ namespace TorroTia.Views
             {
                 if (pwdBox.DataContext is FileEntry fe)
                 {
-                    fe.Password = pwdBox.Password;
+                    fe.PasswordRaw = pwdBox.Password;
                 }
             }
         }
@@ -100,7 +100,7 @@ namespace TorroTia.Views
                 {
                     // Setting Password here raises PasswordChanged, which writes the same value
                     // back to the entry, so the round trip leaves it unchanged.
-                    pwdBox.Password = fe.Password;
+                    pwdBox.Password = fe.PasswordRaw;
                 }
             }
         }

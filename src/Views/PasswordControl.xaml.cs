@@ -27,7 +27,7 @@ namespace TorroTia.Views
 
             if (entry != null)
             {
-                entry.Password = pb.Password;
+                entry.OutputPasswordRaw = pb.Password;
             }
         }
         private void FileEntry_ToggleVisibility(object sender, MouseButtonEventArgs e)
@@ -36,9 +36,9 @@ namespace TorroTia.Views
             var entry = icon?.Tag as FileEntry;
             if (entry != null)
             {
-                // Only the per-entry flag is flipped. The XAML bindings on IsPasswordVisible
+                // Only the per-entry flag is flipped. The XAML bindings on ShowOutputPassword
                 // decide what is shown.
-                entry.IsPasswordVisible = !entry.IsPasswordVisible;
+                entry.ShowOutputPassword = !entry.ShowOutputPassword;
             }
         }
         public event PropertyChangedEventHandler PropertyChanged;
@@ -55,7 +55,7 @@ namespace TorroTia.Views
                 // PasswordBox.Password cannot be data-bound. Setting it raises PasswordChanged,
                 // which writes the same value back to the entry, so the round trip leaves the
                 // entry unchanged.
-                tb.Password = entry.Password;
+                tb.Password = entry.OutputPasswordRaw;
             }
         }
         private void EditPassword_TextChanged(object sender, RoutedEventArgs e)
@@ -67,7 +67,7 @@ namespace TorroTia.Views
             {
                 // Same copy as above, but for the restore password. The
                 // Secret_PasswordChanged_Reset handler then writes that same value back.
-                tb.Password = entry.RestorePassword;
+                tb.Password = entry.OutputConfirmPasswordRaw;
             }
         }
 
@@ -77,7 +77,7 @@ namespace TorroTia.Views
             var entry = icon?.Tag as FileEntry;
             if (entry != null)
             {
-                entry.IsRestorePasswordVisible = !entry.IsRestorePasswordVisible;
+                entry.ShowOutputConfirmPassword = !entry.ShowOutputConfirmPassword;
             }
         }
         private void Secret_PasswordChanged_Reset(object sender, RoutedEventArgs e)
@@ -87,7 +87,7 @@ namespace TorroTia.Views
 
             if (entry != null)
             {
-                entry.RestorePassword = pb.Password;
+                entry.OutputConfirmPasswordRaw = pb.Password;
             }
         }
 
@@ -105,7 +105,7 @@ namespace TorroTia.Views
                 // Fills the overall input box from the view model, since Password has no binding.
                 // Setting it raises InputPassword_PasswordChanged_1, which stores the same value
                 // back.
-                tb.Password = vm.InputPw;
+                tb.Password = vm.GlobalOutputPasswordRaw;
             }
         }
 
@@ -119,7 +119,7 @@ namespace TorroTia.Views
             var vm = this.DataContext as PasswordControlViewModel;
             if (vm != null)
             {
-                vm.InputPw = pb.Password;
+                vm.GlobalOutputPasswordRaw = pb.Password;
             }
         }
 
@@ -135,7 +135,7 @@ namespace TorroTia.Views
 
             if (vm != null)
             {
-                vm.IsInputVisible = !vm.IsInputVisible;
+                vm.ShowGlobalOutputPassword = !vm.ShowGlobalOutputPassword;
             }
         }
         private void PackIconFontAwesome_MouseDown(object sender, MouseButtonEventArgs e)
@@ -148,7 +148,7 @@ namespace TorroTia.Views
 
             if (vm != null)
             {
-                vm.IsOutputVisible = !vm.IsOutputVisible;
+                vm.ShowGlobalOutputConfirmPassword = !vm.ShowGlobalOutputConfirmPassword;
             }
         }
 
@@ -163,7 +163,7 @@ namespace TorroTia.Views
 
             if (vm != null)
             {
-                tb.Password = vm.OutputPw;
+                tb.Password = vm.GlobalOutputConfirmPasswordRaw;
             }
         }
 
@@ -178,7 +178,7 @@ namespace TorroTia.Views
 
             if (vm != null)
             {
-                vm.OutputPw = pb.Password;
+                vm.GlobalOutputConfirmPasswordRaw = pb.Password;
             }
         }
 
@@ -194,7 +194,7 @@ namespace TorroTia.Views
 
             // The title comes from the message resource, and the caller's text becomes the body.
             // Only an Ok button is offered.
-            CustomMessageBox.Show(parentWindow, GlobalViewResource.Message.GetMessage(MessageKey.E05002_not_support), message,
+            StyledMessageBox.Show(parentWindow, GlobalViewResource.Message.GetMessage(MessageKey.E05002_not_support), message,
                     MessageBoxButtons.Ok);
         }
 
@@ -204,14 +204,14 @@ namespace TorroTia.Views
 
             // The check waits until a confirmation has been typed, so leaving the field while the
             // confirmation is still empty never raises a warning.
-            if (vm == null || string.IsNullOrEmpty(vm.ConfirmPw))
+            if (vm == null || string.IsNullOrEmpty(vm.GlobalOutputConfirmPasswordRaw))
             {
                 return;
             }
 
             // Uses ordinal string comparison, so a difference in case or in trailing spaces counts
             // as a mismatch.
-            if (vm.NewPw != vm.ConfirmPw)
+            if (vm.GlobalOutputPasswordRaw != vm.GlobalOutputConfirmPasswordRaw)
             {
                 ShowMessage("Password not found");
             }
@@ -224,12 +224,12 @@ namespace TorroTia.Views
 
             // Tag can sit on any FrameworkElement here, not only a PasswordBox. Rows with no entry
             // or an empty confirmation are skipped.
-            if (entry == null || string.IsNullOrEmpty(entry.ConfirmPassword))
+            if (entry == null || string.IsNullOrEmpty(entry.OutputConfirmPasswordRaw))
             {
                 return;
             }
 
-            if (entry.NewPassword != entry.ConfirmPassword)
+            if (entry.OutputPasswordRaw != entry.OutputConfirmPasswordRaw)
             {
                 ShowMessage("Password not found");
             }

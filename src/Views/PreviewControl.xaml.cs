@@ -6,6 +6,11 @@ namespace TorroTia.Views
 {
     public partial class PreviewControl : UserControl
     {
+        public PreviewControl()
+        {
+            InitializeComponent();
+        }
+
         /// <summary>
         /// Shows the file's text in the editor. Only one of the three preview views is ever visible
         /// after a load.

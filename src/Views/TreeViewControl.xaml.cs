@@ -25,7 +25,7 @@ namespace TorroTia.Views
             if (!(DataContext is TreeViewControlViewModel vm)) return;
             if (!(e.NewValue is TreeItem item)) return;
 
-            vm.HandleSelectedItemChanged(item);
+            vm.SelectedItem = item;
             // Set after the view model has handled the item, so the item is marked selected only
             // once it is handled.
             item.IsSelected = true;
@@ -38,7 +38,7 @@ namespace TorroTia.Views
         {
             if (DataContext is TreeViewControlViewModel vm)
             {
-                foreach (TreeItem item in vm.Nodes)
+                foreach (TreeItem item in vm.TreeItems)
                 {
                     Expand(item);
                 }

@@ -1,0 +1,375 @@
+// Stand-in for Aspose.Pdf (it needs a paid licence key), built on PDFsharp and PdfPig (see
+// Shared.cs): it opens PDFs with or without a password, turns pages, draws text stamps at their
+// alignment and margins with their font, size, colour, rotation and opacity, encrypts with AES-256
+// and saves the result; HTML output holds the text of each line. TextFragmentAbsorber lists the
+// words of a page with their font style, but re-laying existing text in another font is a
+// renderer's work and beyond this replacement: the changes made to a fragment are not drawn. XPS
+// output throws. The licence always refuses.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using PdfSharp.Drawing;
+using PdfSharp.Pdf.IO;
+using SharpDocument = PdfSharp.Pdf.PdfDocument;
+using SharpPage = PdfSharp.Pdf.PdfPage;
+
+namespace Aspose.Pdf
+{
+    public enum SaveFormat
+    {
+        Html,
+        Xps
+    }
+
+    public enum HorizontalAlignment
+    {
+        None,
+        Left,
+        Center,
+        Right
+    }
+
+    public enum VerticalAlignment
+    {
+        None,
+        Top,
+        Center,
+        Bottom
+    }
+
+    public enum CryptoAlgorithm
+    {
+        AESx256
+    }
+
+    [Flags]
+    public enum Permissions
+    {
+        PrintDocument = 1,
+        ModifyContent = 2,
+        ExtractContent = 4,
+        ModifyTextAnnotations = 8,
+        FillForm = 16,
+        AssembleDocument = 32
+    }
+
+    public class License
+    {
+        public void SetLicense(Stream stream) => throw new InvalidOperationException("No licence is available for this replacement.");
+    }
+
+    public sealed class Color
+    {
+        internal readonly XColor Value;
+
+        private Color(XColor value) => Value = value;
+
+        public static Color Black => new Color(XColors.Black);
+        public static Color Red => new Color(XColors.Red);
+        public static Color Blue => new Color(XColors.Blue);
+        public static Color Green => new Color(XColors.Green);
+        public static Color Gray => new Color(XColors.Gray);
+        public static Color Yellow => new Color(XColors.Yellow);
+
+        public static Color FromArgb(int r, int g, int b) => new Color(XColor.FromArgb(r, g, b));
+    }
+
+    public class MarginInfo
+    {
+        public double Left { get; set; }
+        public double Right { get; set; }
+        public double Top { get; set; }
+        public double Bottom { get; set; }
+    }
+
+    public class PageInfo
+    {
+        public bool IsLandscape { get; set; }
+        public MarginInfo Margin { get; set; } = new MarginInfo();
+    }
+
+    public class TextStamp
+    {
+        public TextStamp(string value) => Value = value;
+
+        public string Value { get; }
+        public HorizontalAlignment HorizontalAlignment { get; set; } = HorizontalAlignment.Center;
+        public VerticalAlignment VerticalAlignment { get; set; } = VerticalAlignment.Center;
+        public double TopMargin { get; set; }
+        public double BottomMargin { get; set; }
+        public double LeftMargin { get; set; }
+        public double RightMargin { get; set; }
+        public double RotateAngle { get; set; }
+        /// <summary>
+        /// From 0 (clear) to 1 (solid); larger values count as 1.
+        /// </summary>
+        public double Opacity { get; set; } = 1;
+        public Text.TextState TextState { get; } = new Text.TextState();
+    }
+
+    public class Page
+    {
+        internal readonly SharpPage Source;
+        internal readonly int Index;
+        private readonly Document owner;
+        private readonly List<TextStamp> stamps = new List<TextStamp>();
+
+        internal Page(Document owner, SharpPage source, int index)
+        {
+            this.owner = owner;
+            Source = source;
+            Index = index;
+        }
+
+        public PageInfo PageInfo { get; } = new PageInfo();
+        public List<Text.TextFragment> Paragraphs { get; } = new List<Text.TextFragment>();
+
+        public void AddStamp(TextStamp stamp) => stamps.Add(stamp);
+
+        public void Accept(Text.TextFragmentAbsorber absorber)
+        {
+            absorber.TextFragments.Clear();
+            if (owner.Source == null) return;
+            foreach (var run in owner.ReadPages()[Index].SelectMany(line => line).Where(r => r.Text != " "))
+            {
+                var fragment = new Text.TextFragment(run.Text);
+                fragment.TextState.FontStyle = (run.Bold ? Text.FontStyles.Bold : 0) | (run.Italic ? Text.FontStyles.Italic : 0);
+                absorber.TextFragments.Add(fragment);
+            }
+        }
+
+        /// <summary>
+        /// Turns the page, then draws its paragraphs and stamps once.
+        /// </summary>
+        internal void Render()
+        {
+            if (PageInfo.IsLandscape && Source.Width.Point < Source.Height.Point && Source.Rotate % 180 == 0)
+                Source.Rotate = (Source.Rotate + 90) % 360;
+            if (Paragraphs.Count == 0 && stamps.Count == 0) return;
+            Aspose.InstalledFonts.Install();
+            using (var gfx = XGraphics.FromPdfPage(Source, XGraphicsPdfPageOptions.Append))
+            {
+                double y = PageInfo.Margin.Top;
+                foreach (var fragment in Paragraphs)
+                {
+                    XFont font = fragment.TextState.ToXFont();
+                    gfx.DrawString(fragment.Text, font, new XSolidBrush(fragment.TextState.ForegroundColor.Value), PageInfo.Margin.Left, y, XStringFormats.TopLeft);
+                    y += font.GetHeight();
+                }
+                foreach (var stamp in stamps)
+                    DrawStamp(gfx, stamp);
+            }
+            Paragraphs.Clear();
+            stamps.Clear();
+        }
+
+        private void DrawStamp(XGraphics gfx, TextStamp stamp)
+        {
+            XFont font = stamp.TextState.ToXFont();
+            XSize size = gfx.MeasureString(stamp.Value, font);
+            double width = gfx.PageSize.Width, height = gfx.PageSize.Height;
+            MarginInfo margin = PageInfo.Margin;
+            double x = stamp.HorizontalAlignment == HorizontalAlignment.Left ? margin.Left + stamp.LeftMargin
+                : stamp.HorizontalAlignment == HorizontalAlignment.Right ? width - margin.Right - stamp.RightMargin - size.Width
+                : (width - size.Width) / 2;
+            double y = stamp.VerticalAlignment == VerticalAlignment.Top ? margin.Top + stamp.TopMargin
+                : stamp.VerticalAlignment == VerticalAlignment.Bottom ? height - margin.Bottom - stamp.BottomMargin - size.Height
+                : (height - size.Height) / 2;
+            XGraphicsState state = gfx.Save();
+            if (stamp.RotateAngle != 0)
+                gfx.RotateAtTransform(-stamp.RotateAngle, new XPoint(x + size.Width / 2, y + size.Height / 2));
+            XColor color = stamp.TextState.ForegroundColor.Value;
+            int alpha = (int)Math.Round(Math.Clamp(stamp.Opacity, 0, 1) * color.A * 255);
+            gfx.DrawString(stamp.Value, font, new XSolidBrush(XColor.FromArgb(alpha, color)), x, y, XStringFormats.TopLeft);
+            gfx.Restore(state);
+        }
+    }
+
+    public class PageCollection : IEnumerable<Page>
+    {
+        private readonly Document owner;
+        private readonly List<Page> pages = new List<Page>();
+
+        internal PageCollection(Document owner)
+        {
+            this.owner = owner;
+            if (owner.Source == null) return;
+            for (int i = 0; i < owner.Source.PageCount; i++)
+                pages.Add(new Page(owner, owner.Source.Pages[i], i));
+        }
+
+        public int Count => pages.Count;
+
+        public Page Add()
+        {
+            var page = new Page(owner, owner.Source.AddPage(), pages.Count);
+            page.Source.Size = PdfSharp.PageSize.A4;
+            pages.Add(page);
+            return page;
+        }
+
+        public IEnumerator<Page> GetEnumerator() => pages.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class Document
+    {
+        private readonly SharpDocument source;
+        private readonly byte[] bytes;
+        private readonly string password;
+        private PageCollection pages;
+        private List<List<List<Run>>> text;
+        private (string user, string owner, Permissions permissions)? encryption;
+
+        public Document()
+        {
+            source = new SharpDocument();
+        }
+
+        public Document(string fileName) : this(fileName, null)
+        {
+        }
+
+        /// <summary>
+        /// Opens the file with the password. A file that needs one and has none given opens
+        /// locked: IsEncrypted is true, and its pages cannot be read or saved. A wrong password
+        /// throws.
+        /// </summary>
+        public Document(string fileName, string password)
+        {
+            bytes = File.ReadAllBytes(fileName);
+            this.password = password;
+            if (string.IsNullOrEmpty(password))
+            {
+                try
+                {
+                    source = PdfReader.Open(new MemoryStream(bytes), PdfDocumentOpenMode.Modify, args => args.Abort = true);
+                }
+                catch (Exception ex) when (ex.Message.Contains("password", StringComparison.OrdinalIgnoreCase))
+                {
+                    IsEncrypted = true;
+                    return;
+                }
+            }
+            else
+            {
+                source = PdfReader.Open(new MemoryStream(bytes), password, PdfDocumentOpenMode.Modify);
+            }
+            IsEncrypted = source.SecuritySettings.IsEncrypted;
+        }
+
+        public bool IsEncrypted { get; }
+
+        internal SharpDocument Source => source;
+
+        public PageCollection Pages => pages ?? (pages = new PageCollection(Opened()));
+
+        public void Encrypt(string userPassword, string ownerPassword, Permissions permissions, CryptoAlgorithm cryptoAlgorithm)
+            => encryption = (userPassword, ownerPassword, permissions);
+
+        public void Save(string outputFileName)
+        {
+            Render();
+            source.Save(outputFileName);
+        }
+
+        public void Save(string outputFileName, SaveFormat format)
+        {
+            if (format == SaveFormat.Xps) throw Aspose.Content.Unsupported("XPS output");
+            using (var stream = File.Create(outputFileName))
+                Save(stream, format);
+        }
+
+        public void Save(Stream outputStream, SaveFormat format)
+        {
+            if (format == SaveFormat.Xps) throw Aspose.Content.Unsupported("XPS output");
+            Aspose.Content.WriteText(outputStream, Aspose.Content.ToHtml(ReadPages().SelectMany(p => p)));
+        }
+
+        /// <summary>
+        /// The text of each page of the file as it was opened.
+        /// </summary>
+        internal List<List<List<Run>>> ReadPages()
+        {
+            Opened();
+            return text ?? (text = bytes == null ? new List<List<List<Run>>>() : Aspose.Content.ReadPdfPages(new MemoryStream(bytes), password));
+        }
+
+        private Document Opened()
+            => source != null ? this : throw new InvalidOperationException("The PDF document is encrypted: a password is required to open it.");
+
+        private void Render()
+        {
+            Opened();
+            foreach (Page page in Pages) page.Render();
+            if (encryption is var (user, owner, permissions))
+            {
+                var security = source.SecuritySettings;
+                security.UserPassword = user;
+                security.OwnerPassword = owner;
+                security.PermitPrint = security.PermitFullQualityPrint = permissions.HasFlag(Permissions.PrintDocument);
+                security.PermitModifyDocument = permissions.HasFlag(Permissions.ModifyContent);
+                security.PermitExtractContent = permissions.HasFlag(Permissions.ExtractContent);
+                security.PermitAnnotations = permissions.HasFlag(Permissions.ModifyTextAnnotations);
+                security.PermitFormsFill = permissions.HasFlag(Permissions.FillForm);
+                security.PermitAssembleDocument = permissions.HasFlag(Permissions.AssembleDocument);
+                source.SecurityHandler.SetEncryptionToV5();
+            }
+        }
+    }
+}
+
+namespace Aspose.Pdf.Text
+{
+    [Flags]
+    public enum FontStyles
+    {
+        Regular = 0,
+        Bold = 1,
+        Italic = 2
+    }
+
+    public class Font
+    {
+        internal Font(string fontName) => FontName = fontName;
+
+        public string FontName { get; }
+    }
+
+    public static class FontRepository
+    {
+        /// <summary>
+        /// The installed font family of that name, or null when there is none.
+        /// </summary>
+        public static Font FindFont(string fontName) => Aspose.InstalledFonts.Has(fontName) ? new Font(fontName) : null;
+    }
+
+    public class TextState
+    {
+        public Font Font { get; set; }
+        public float FontSize { get; set; } = 12;
+        public Color ForegroundColor { get; set; } = Color.Black;
+        public FontStyles FontStyle { get; set; }
+
+        internal XFont ToXFont()
+            => new XFont(Font?.FontName ?? Aspose.InstalledFonts.DefaultFamily, FontSize > 0 ? FontSize : 12,
+                (FontStyle.HasFlag(FontStyles.Bold) ? XFontStyleEx.Bold : XFontStyleEx.Regular)
+                | (FontStyle.HasFlag(FontStyles.Italic) ? XFontStyleEx.Italic : XFontStyleEx.Regular));
+    }
+
+    public class TextFragment
+    {
+        public TextFragment(string text) => Text = text;
+
+        public string Text { get; set; }
+        public TextState TextState { get; } = new TextState();
+    }
+
+    public class TextFragmentAbsorber
+    {
+        public List<TextFragment> TextFragments { get; } = new List<TextFragment>();
+    }
+}
