@@ -151,6 +151,14 @@ namespace Aspose.Pdf
             Aspose.InstalledFonts.Install();
             using (var gfx = XGraphics.FromPdfPage(Source, XGraphicsPdfPageOptions.Append))
             {
+                // On a turned page, drawing follows the page as it is shown.
+                XSize shown = new XSize(Source.Width.Point, Source.Height.Point);
+                if (Source.Rotate == 90)
+                {
+                    gfx.TranslateTransform(0, shown.Height);
+                    gfx.RotateTransform(-90);
+                    shown = new XSize(shown.Height, shown.Width);
+                }
                 double y = PageInfo.Margin.Top;
                 foreach (var fragment in Paragraphs)
                 {
@@ -159,17 +167,17 @@ namespace Aspose.Pdf
                     y += font.GetHeight();
                 }
                 foreach (var stamp in stamps)
-                    DrawStamp(gfx, stamp);
+                    DrawStamp(gfx, stamp, shown);
             }
             Paragraphs.Clear();
             stamps.Clear();
         }
 
-        private void DrawStamp(XGraphics gfx, TextStamp stamp)
+        private void DrawStamp(XGraphics gfx, TextStamp stamp, XSize shown)
         {
             XFont font = stamp.TextState.ToXFont();
             XSize size = gfx.MeasureString(stamp.Value, font);
-            double width = gfx.PageSize.Width, height = gfx.PageSize.Height;
+            double width = shown.Width, height = shown.Height;
             MarginInfo margin = PageInfo.Margin;
             double x = stamp.HorizontalAlignment == HorizontalAlignment.Left ? margin.Left + stamp.LeftMargin
                 : stamp.HorizontalAlignment == HorizontalAlignment.Right ? width - margin.Right - stamp.RightMargin - size.Width
@@ -242,23 +250,11 @@ namespace Aspose.Pdf
         {
             bytes = File.ReadAllBytes(fileName);
             this.password = password;
-            if (string.IsNullOrEmpty(password))
-            {
-                try
-                {
-                    source = PdfReader.Open(new MemoryStream(bytes), PdfDocumentOpenMode.Modify, args => args.Abort = true);
-                }
-                catch (Exception ex) when (ex.Message.Contains("password", StringComparison.OrdinalIgnoreCase))
-                {
-                    IsEncrypted = true;
-                    return;
-                }
-            }
-            else
-            {
-                source = PdfReader.Open(new MemoryStream(bytes), password, PdfDocumentOpenMode.Modify);
-            }
-            IsEncrypted = source.SecuritySettings.IsEncrypted;
+            // Without a password, the reader gives up (null) on a file that needs one.
+            source = string.IsNullOrEmpty(password)
+                ? PdfReader.Open(new MemoryStream(bytes), PdfDocumentOpenMode.Modify, args => args.Abort = true)
+                : PdfReader.Open(new MemoryStream(bytes), password, PdfDocumentOpenMode.Modify);
+            IsEncrypted = source == null || source.SecuritySettings.IsEncrypted;
         }
 
         public bool IsEncrypted { get; }

@@ -1,0 +1,142 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
+using NPOI.XWPF.UserModel;
+using TorroTia.Services;
+using TorroTia.ViewModels;
+using UglyToad.PdfPig;
+using Xunit;
+
+namespace TorroTia.Tests
+{
+    public class ExportTests
+    {
+        private readonly string dir = Directory.CreateTempSubdirectory().FullName;
+
+        private OutputSettingsControlViewModel Settings()
+            => new OutputSettingsControlViewModel { OutputPath = Path.Combine(dir, "out") };
+
+        private static FileEntry Entry(string path) => new FileEntry { FileName = Path.GetFileName(path), FilePath = path };
+
+        private string Write(string name, string text)
+        {
+            string path = Path.Combine(dir, name);
+            File.WriteAllText(path, text);
+            return path;
+        }
+
+        private static string Output(OutputSettingsControlViewModel s, string source)
+            => Path.Combine(s.OutputPath, Path.GetFileNameWithoutExtension(source) + ".pdf");
+
+        private string[] Report(OutputSettingsControlViewModel s) => File.ReadAllLines(Path.Combine(s.OutputPath, "ConversionReport.csv"));
+
+        [Fact]
+        public void ExportStampsEachPageAndReportsSuccess()
+        {
+            string source = Write("memo.txt", string.Join("\n", Enumerable.Range(0, 70).Select(i => "alpha beta gamma")));
+            var s = Settings();
+            s.UseHeader = true; s.HeaderText = "HEADERTEXT";
+            s.UseFooter = true; s.FooterText = "FOOTERTEXT";
+            s.UseBates = true; s.BatesStart = 5; s.BatesIncrement = 2; s.BatesPosition = "Bottom Right";
+            s.UseDateStamp = true; s.DateFormat = "yyyy-MM-dd"; s.DatePosition = "Top Left";
+
+            ExportService.ConvertToPdf(Entry(source), s, 0);
+
+            using (var pdf = PdfDocument.Open(Output(s, source)))
+            {
+                Assert.Equal(2, pdf.NumberOfPages);
+                string date = DateTime.Now.ToString("yyyy-MM-dd");
+                foreach (var (page, number) in pdf.GetPages().Zip(new[] { "5", "7" }))
+                {
+                    var words = page.GetWords().Select(w => w.Text).ToList();
+                    Assert.Contains("alpha", words);
+                    Assert.Contains("HEADERTEXT", words);
+                    Assert.Contains("FOOTERTEXT", words);
+                    Assert.Contains(number, words);
+                    Assert.Contains(date, words);
+                    Assert.Contains("CONFIDENTIAL", page.Text);
+                }
+            }
+            Assert.Equal(new[] { "Source Path,Output Path,Status", $"\"{source}\",\"{Output(s, source)}\",\"Success\"" }, Report(s));
+        }
+
+        [Fact]
+        public void ExportWithANewPasswordNeedsItToOpen()
+        {
+            string source = Write("memo.txt", "alpha");
+            var s = Settings();
+            s.AddPasswordOnOutput = true;
+            var entry = Entry(source);
+            entry.OutputPasswordRaw = "s3cret";
+
+            ExportService.ConvertToPdf(entry, s, 0);
+
+            Assert.ThrowsAny<Exception>(() => PdfDocument.Open(Output(s, source)).Dispose());
+            using (var pdf = PdfDocument.Open(Output(s, source), new ParsingOptions { Password = "s3cret" }))
+                Assert.Contains("alpha", pdf.GetPage(1).Text);
+        }
+
+        [Fact]
+        public void EachInputKindConverts()
+        {
+            var sources = new[]
+            {
+                Write("a.txt", "word txt"),
+                Write("b.rtf", @"{\rtf1\ansi{\fonttbl{\f0 Arial;}}\f0 word \b rtf\b0\par}"),
+                Write("c.html", "<html><body><p>word html</p><script>hidden()</script></body></html>"),
+                Write("d.csv", "word,csv"),
+            }.ToList();
+            string docx = Path.Combine(dir, "e.docx");
+            var doc = new XWPFDocument();
+            doc.CreateParagraph().CreateRun().SetText("word docx");
+            using (var fs = File.Create(docx)) doc.Write(fs);
+            sources.Add(docx);
+            foreach (var (name, book) in new (string, IWorkbook)[] { ("f.xlsx", new XSSFWorkbook()), ("g.xls", new HSSFWorkbook()) })
+            {
+                book.CreateSheet("S").CreateRow(0).CreateCell(0).SetCellValue("word " + name.Substring(2));
+                using (var fs = File.Create(Path.Combine(dir, name))) book.Write(fs);
+                sources.Add(Path.Combine(dir, name));
+            }
+            string odt = Path.Combine(dir, "h.odt");
+            using (var zip = ZipFile.Open(odt, ZipArchiveMode.Create))
+            using (var w = new StreamWriter(zip.CreateEntry("content.xml").Open()))
+                w.Write("<office:document-content xmlns:office=\"urn:oasis:names:tc:opendocument:xmlns:office:1.0\" xmlns:text=\"urn:oasis:names:tc:opendocument:xmlns:text:1.0\"><office:body><office:text><text:p>word odt</text:p></office:text></office:body></office:document-content>");
+            sources.Add(odt);
+            var s = Settings();
+            string made = Write("made.txt", "word pdf");
+            ExportService.ConvertToPdf(Entry(made), s, 0);
+            sources.Add(Path.Combine(dir, "i.pdf"));
+            File.Copy(Output(s, made), sources[^1]);
+
+            foreach (string source in sources)
+            {
+                ExportService.ConvertToPdf(Entry(source), s, 0);
+                string text = string.Join(" ", PdfDocument.Open(Output(s, source)).GetPages().SelectMany(p => p.GetWords()).Select(w => w.Text));
+                string kind = Path.GetExtension(source).TrimStart('.');
+                Assert.Contains("word " + kind, text);
+                Assert.DoesNotContain("hidden", text);
+            }
+        }
+
+        [Fact]
+        public void UnsupportedFilesThrowAndFailuresAreReportedQuoted()
+        {
+            var s = Settings();
+            Assert.Throws<Exception>(() => ExportService.ConvertToPdf(Entry(Write("x.xyz", "x")), s, 0));
+            Assert.Throws<NotSupportedException>(() => ExportService.ConvertToPdf(Entry(Write("legacy.doc", "x")), s, 0));
+            Assert.False(File.Exists(Path.Combine(s.OutputPath, "ConversionReport.csv")));
+
+            string source = Write("say \"hi\".txt", "alpha");
+            s.UseDateStamp = true;
+            s.DateFormat = "%";
+            ExportService.ConvertToPdf(Entry(source), s, 0);
+
+            string quoted = "\"" + source.Replace("\"", "\"\"") + "\"";
+            Assert.Equal(quoted + ",\"" + Output(s, source).Replace("\"", "\"\"") + "\",\"Failed\"", Report(s)[1]);
+        }
+    }
+}
