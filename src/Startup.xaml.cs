@@ -17,7 +17,9 @@ namespace TorroTia
             // handler lets the splash render in the meantime.
             await Task.Delay(500);
             await Task.Delay(1000);
-            new MainWindow().Show();
+            // The wizard's window becomes the application's main window, which its steps look up.
+            Application.Current.MainWindow = new MainWindow();
+            Application.Current.MainWindow.Show();
             // Closing the splash only after MainWindow is shown keeps a window open, so the
             // application does not shut down in between.
             this.Close();

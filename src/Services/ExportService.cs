@@ -424,8 +424,8 @@ namespace TorroTia.Services
         }
 
         private static Aspose.Pdf.Color GetColor(string c) {
-            // Colour names match case-insensitively, and any unrecognised name gives black.
-            string name = c.ToLower();
+            // Colour names match case-insensitively, and any unrecognised name, or none, gives black.
+            string name = (c ?? "").ToLower();
             if (name == "red") return Aspose.Pdf.Color.Red; 
             if (name == "blue") return Aspose.Pdf.Color.Blue;  
             if (name == "green") return Aspose.Pdf.Color.Green; 

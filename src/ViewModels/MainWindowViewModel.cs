@@ -178,7 +178,7 @@ namespace TorroTia.ViewModels
             ActivateButtonText = AppInfo.ActivateButtonText;
             IsActivateButtonVisible = !AppInfo.IsActivated;
             IsBackVisible = false;
-            CurrentView = new DataGridControl { DataContext = DataGridVM };
+            CurrentView = new DataGridControl { DataContext = DataGridVM, FileList = DataGridVM.FileList };
             _nextCommand = new RelayCommand(OnNextClicked, null);
             _backCommand = new RelayCommand(OnBackClicked, null);
             _helpCommand = new RelayCommand(OnHelpClicked, null);
@@ -512,7 +512,7 @@ namespace TorroTia.ViewModels
                     {
                         DataGridVM.FileList.Add(file);
                     }
-                    CurrentView = new DataGridControl { DataContext = DataGridVM };
+                    CurrentView = new DataGridControl { DataContext = DataGridVM, FileList = DataGridVM.FileList };
                     _navStep = 1;
                     IsBackVisible = false;
                     NextButtonText = AppInfo.NextText;
@@ -605,7 +605,7 @@ namespace TorroTia.ViewModels
                         TreeVM = null;
                         _selectionTreeVM = null;
                         _originalFileList = null;
-                        CurrentView = new DataGridControl { DataContext = DataGridVM };
+                        CurrentView = new DataGridControl { DataContext = DataGridVM, FileList = DataGridVM.FileList };
                         _navStep = 1;
                         IsBackVisible = false;
                         NextButtonText = AppInfo.NextText;

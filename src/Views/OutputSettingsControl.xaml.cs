@@ -151,7 +151,7 @@ namespace TorroTia.Views
 
         private void TxtBatesIncrement_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            e.Handled = !BatesFormatRegex.IsMatch(e.Text);
+            e.Handled = !NumericTextRegex.IsMatch(e.Text);
         }
 
         private void BrowseDestination_Click(object sender, RoutedEventArgs e)

@@ -43,6 +43,7 @@ namespace TorroTia.Tests
             s.UseFooter = true; s.FooterText = "FOOTERTEXT";
             s.UseBates = true; s.BatesStart = 5; s.BatesIncrement = 2; s.BatesPosition = "Bottom Right";
             s.UseDateStamp = true; s.DateFormat = "yyyy-MM-dd"; s.DatePosition = "Top Left";
+            s.UseFontSettings = true; s.FontName = "No Such Font"; s.FontSize = 9;
 
             ExportService.ConvertToPdf(Entry(source), s, 0);
 
