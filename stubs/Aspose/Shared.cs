@@ -118,31 +118,41 @@ namespace Aspose
         /// </summary>
         private static (string family, string style) ReadNames(string file)
         {
-            byte[] b = File.ReadAllBytes(file);
-            int U16(int at) => (b[at] << 8) | b[at + 1];
-            long U32(int at) => ((long)U16(at) << 16) | (uint)U16(at + 2);
-            int tables = U16(4);
-            for (int t = 0; t < tables; t++)
+            using (var stream = File.OpenRead(file))
             {
-                int entry = 12 + 16 * t;
-                if (Encoding.ASCII.GetString(b, entry, 4) != "name") continue;
-                int table = (int)U32(entry + 8);
-                int count = U16(table + 2), strings = table + U16(table + 4);
-                string family = null, style = "";
-                for (int r = 0; r < count; r++)
+                byte[] Read(long at, int count)
                 {
-                    int rec = table + 6 + 12 * r;
-                    int platform = U16(rec), nameId = U16(rec + 6), length = U16(rec + 8), offset = strings + U16(rec + 10);
-                    if (nameId != 1 && nameId != 2) continue;
-                    string text = platform == 3 ? Encoding.BigEndianUnicode.GetString(b, offset, length)
-                        : platform == 1 ? Encoding.Latin1.GetString(b, offset, length) : null;
-                    if (text == null) continue;
-                    if (nameId == 1 && (family == null || platform == 3)) family = text;
-                    if (nameId == 2 && (style.Length == 0 || platform == 3)) style = text;
+                    var bytes = new byte[count];
+                    stream.Position = at;
+                    stream.ReadExactly(bytes);
+                    return bytes;
                 }
-                return (family, style);
+                int U16(byte[] b, int at) => (b[at] << 8) | b[at + 1];
+                byte[] head = Read(0, 12);
+                byte[] entries = Read(12, 16 * U16(head, 4));
+                for (int entry = 0; entry < entries.Length; entry += 16)
+                {
+                    if (Encoding.ASCII.GetString(entries, entry, 4) != "name") continue;
+                    long offset = ((long)U16(entries, entry + 8) << 16) | (uint)U16(entries, entry + 10);
+                    int length = (U16(entries, entry + 12) << 16) | U16(entries, entry + 14);
+                    byte[] b = Read(offset, length);
+                    int count = U16(b, 2), strings = U16(b, 4);
+                    string family = null, style = "";
+                    for (int r = 0; r < count; r++)
+                    {
+                        int rec = 6 + 12 * r;
+                        int platform = U16(b, rec), nameId = U16(b, rec + 6), size = U16(b, rec + 8), at = strings + U16(b, rec + 10);
+                        if (nameId != 1 && nameId != 2) continue;
+                        string text = platform == 3 ? Encoding.BigEndianUnicode.GetString(b, at, size)
+                            : platform == 1 ? Encoding.Latin1.GetString(b, at, size) : null;
+                        if (text == null) continue;
+                        if (nameId == 1 && (family == null || platform == 3)) family = text;
+                        if (nameId == 2 && (style.Length == 0 || platform == 3)) style = text;
+                    }
+                    return (family, style);
+                }
+                return (null, "");
             }
-            return (null, "");
         }
     }
 
