@@ -225,7 +225,7 @@ namespace TorroTia.Services
                         textState = new PdfState();
                         textState.Font = baseFont;
                         textState.FontSize = s.FontSize;
-                        // Body text and every stamp take their colour from HeaderFontColor.
+                        // Body text and every stamp take their colour from FontColor.
                         textState.ForegroundColor = GetColor(s.FontColor);
                     }
                 }

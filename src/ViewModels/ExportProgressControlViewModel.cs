@@ -192,7 +192,7 @@ namespace TorroTia.ViewModels
         private void ExportOrReplaceFile()
         {
             // i is both the attempt counter for the licence cap and the index handed to
-            // ReplaceContent.
+            // ConvertToPdf.
             int i = 0;
             MainWindowViewModel.Instance.FooterInfoText = "正在导出文档,请勿关闭程序...";
             foreach (var entry in selectedFiles)

@@ -53,7 +53,7 @@ namespace TorroTia.ViewModels
                 _selectedItem = value;
                 OnPropertyChanged(nameof(SelectedItem));
 
-                // Checkbox nodes such as the single "Document" root are grouping nodes and never
+                // Folder nodes such as the single "Document" root are grouping nodes and never
                 // get a preview; null clears the selection without touching the current preview.
                 if (value != null && !value.IsFolder)
                     _ = LoadPreviewSafeAsync(value);
