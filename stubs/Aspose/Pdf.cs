@@ -131,8 +131,10 @@ namespace Aspose.Pdf
         public void Accept(Text.TextFragmentAbsorber absorber)
         {
             absorber.TextFragments.Clear();
-            if (owner.Source == null) return;
-            foreach (var run in owner.ReadPages()[Index].SelectMany(line => line).Where(r => r.Text != " "))
+            // A page added since the file was read has no text yet.
+            var pages = owner.ReadPages();
+            if (Index >= pages.Count) return;
+            foreach (var run in pages[Index].SelectMany(line => line).Where(r => r.Text != " "))
             {
                 var fragment = new Text.TextFragment(run.Text);
                 fragment.TextState.FontStyle = (run.Bold ? Text.FontStyles.Bold : 0) | (run.Italic ? Text.FontStyles.Italic : 0);
