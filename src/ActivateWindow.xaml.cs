@@ -236,6 +236,8 @@ namespace TorroTia
                 AppInfo.IsLimited = true;
                 AppInfo.IsActivated = false;
             }
+            if (AppInfo.IsActivated)
+                AppInfo.LicenseType = "Full";
             MessageBox.Show("已成功激活", "激活成功");
             this.DialogResult = true;
             this.Close();

@@ -77,8 +77,8 @@ namespace TorroTia.Services
             // different folders map to the same output path.
             string finalPdf = Path.Combine(settings.OutputPath, Path.GetFileNameWithoutExtension(file.FilePath) + ".pdf");
 
-            // Any exception while restyling or saving is recorded as Failed and not rethrown, so
-            // the caller cannot tell success from failure.
+            // Any exception while restyling or saving is recorded as Failed and then rethrown, so
+            // the caller counts the file as failed too.
             try
             {
                 ApplyPdfEnhancements(tempFileName, finalPdf, settings, file);
@@ -87,11 +87,14 @@ namespace TorroTia.Services
             catch
             {
                 AppendToCsv(csvPath, file.FilePath, finalPdf, "Failed");
+                throw;
             }
-
-            // Runs after both the Success and Failed outcomes, so the temp file is removed either
-            // way.
-            File.Delete(tempFileName);
+            finally
+            {
+                // Runs after both the Success and Failed outcomes, so the temp file is removed
+                // either way.
+                File.Delete(tempFileName);
+            }
         }
 
         // --- CSV Logging with StreamWriter ---
@@ -150,6 +153,7 @@ namespace TorroTia.Services
             string sourcePath = file.FilePath;
             var loadOpts = new Aspose.Words.LoadOptions();
             loadOpts.Encoding = file.Encoding;
+            loadOpts.Password = file.PasswordRaw;
             new Aspose.Words.Document(sourcePath, loadOpts).Save(outputPath, Aspose.Words.SaveFormat.Pdf);
         }
 
@@ -158,6 +162,7 @@ namespace TorroTia.Services
             string sourcePath = file.FilePath;
             var wbOpts = new Aspose.Cells.LoadOptions();
             wbOpts.Encoding = file.Encoding;
+            wbOpts.Password = file.PasswordRaw;
             new Aspose.Cells.Workbook(sourcePath, wbOpts).Save(outputPath, Aspose.Cells.SaveFormat.Pdf);
         }
 
@@ -179,7 +184,7 @@ namespace TorroTia.Services
 
         private static void ConvertWithWordsDefault(FileEntry file, string outputPath)
         {
-            new Aspose.Words.Document(file.FilePath).Save(outputPath, Aspose.Words.SaveFormat.Pdf);
+            new Aspose.Words.Document(file.FilePath, new Aspose.Words.LoadOptions { Password = file.PasswordRaw }).Save(outputPath, Aspose.Words.SaveFormat.Pdf);
         }
 
         private static void ConvertTextToPdf(FileEntry file, string outputPath)

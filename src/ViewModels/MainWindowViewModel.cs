@@ -371,7 +371,8 @@ namespace TorroTia.ViewModels
                         FileName = f.FileName,
                         IsPasswordRequired = f.IsPasswordRequired,
                         PasswordRaw = f.PasswordRaw,
-                        Size = f.Size
+                        Size = f.Size,
+                        Status = f.Status
                     }).ToList();
 
                     // The throwaway instance only builds the items. A separate instance keeps
@@ -605,6 +606,7 @@ namespace TorroTia.ViewModels
                         TreeVM = null;
                         _selectionTreeVM = null;
                         _originalFileList = null;
+                        IsOnPasswordScreen = false;
                         CurrentView = new DataGridControl { DataContext = DataGridVM, FileList = DataGridVM.FileList };
                         _navStep = 1;
                         IsBackVisible = false;

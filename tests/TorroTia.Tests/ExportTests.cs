@@ -79,6 +79,16 @@ namespace TorroTia.Tests
             Assert.ThrowsAny<Exception>(() => PdfDocument.Open(Output(s, source)).Dispose());
             using (var pdf = PdfDocument.Open(Output(s, source), new ParsingOptions { Password = "s3cret" }))
                 Assert.Contains("alpha", pdf.GetPage(1).Text);
+
+            string locked = Path.Combine(dir, "locked.pdf");
+            File.Copy(Output(s, source), locked);
+            var again = Entry(locked);
+            again.PasswordRaw = "s3cret";
+            ExportService.ConvertToPdf(again, Settings(), 0);
+
+            using (var pdf = PdfDocument.Open(Output(s, locked)))
+                Assert.Contains("alpha", pdf.GetPage(1).Text);
+            Assert.EndsWith("\"Success\"", Report(s)[^1]);
         }
 
         [Fact]
@@ -134,7 +144,7 @@ namespace TorroTia.Tests
             string source = Write("say \"hi\".txt", "alpha");
             s.UseDateStamp = true;
             s.DateFormat = "%";
-            ExportService.ConvertToPdf(Entry(source), s, 0);
+            Assert.ThrowsAny<Exception>(() => ExportService.ConvertToPdf(Entry(source), s, 0));
 
             string quoted = "\"" + source.Replace("\"", "\"\"") + "\"";
             Assert.Equal(quoted + ",\"" + Output(s, source).Replace("\"", "\"\"") + "\",\"Failed\"", Report(s)[1]);
