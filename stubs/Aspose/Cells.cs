@@ -1,6 +1,7 @@
 // Stand-in for Aspose.Cells (it needs a paid licence key), built on NPOI (see Shared.cs): it reads
-// the sheets of .xlsx/.xlsm/.xltx/.xls workbooks as text cells and .csv files split on commas
-// (quotes kept), and saves them as a plain PDF (one line per row) or as HTML (a table per sheet).
+// the sheets of .xlsx/.xlsm/.xltx/.xls workbooks as text cells and .csv files split on commas (a
+// field in double quotes is one cell, "" in it one quote; a line break inside quotes still ends
+// the row), and saves them as a plain PDF (one line per row) or as HTML (a table per sheet).
 // Page setup is kept but not applied; XPS output and password-protected workbooks throw. The
 // licence always refuses.
 using System;
@@ -119,7 +120,7 @@ namespace Aspose.Cells
             {
                 var sheet = new Worksheet(Path.GetFileNameWithoutExtension(file));
                 string[] lines = loadOptions?.Encoding != null ? File.ReadAllLines(file, loadOptions.Encoding) : File.ReadAllLines(file);
-                sheet.Cells.Rows.AddRange(lines.Select(l => l.Split(',').ToList()));
+                sheet.Cells.Rows.AddRange(lines.Select(SplitCsv));
                 Worksheets.Add(sheet);
                 return;
             }
@@ -147,6 +148,31 @@ namespace Aspose.Cells
                     Worksheets.Add(sheet);
                 }
             }
+        }
+
+        /// <summary>
+        /// The fields of one CSV line: a field in double quotes may hold commas, and "" inside it
+        /// is one quote.
+        /// </summary>
+        private static List<string> SplitCsv(string line)
+        {
+            var cells = new List<string>();
+            var cell = new StringBuilder();
+            bool quoted = false;
+            for (int i = 0; i < line.Length; i++)
+            {
+                char c = line[i];
+                if (c == '"' && quoted && i + 1 < line.Length && line[i + 1] == '"') cell.Append(line[i++]);
+                else if (c == '"') quoted = !quoted;
+                else if (c == ',' && !quoted)
+                {
+                    cells.Add(cell.ToString());
+                    cell.Clear();
+                }
+                else cell.Append(c);
+            }
+            cells.Add(cell.ToString());
+            return cells;
         }
 
         public void Save(string fileName, SaveFormat saveFormat)

@@ -2,9 +2,10 @@
 // Shared.cs): it opens PDFs with or without a password, turns pages, draws text stamps at their
 // alignment and margins with their font, size, colour, rotation and opacity, encrypts with AES-256
 // and saves the result; HTML output holds the text of each line. TextFragmentAbsorber lists the
-// words of a page with their font style, but re-laying existing text in another font is a
-// renderer's work and beyond this replacement: the changes made to a fragment are not drawn. XPS
-// output throws. The licence always refuses.
+// words of a page with their font style and place; when one is changed, the page's content is
+// replaced by its words, each drawn again at its place in its new font, size, colour and style.
+// That drops whatever else the page held, so it suits only the text-only PDFs that this
+// replacement lays out; text is not re-flowed. XPS output throws. The licence always refuses.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -115,6 +116,7 @@ namespace Aspose.Pdf
         internal readonly int Index;
         private readonly Document owner;
         private readonly List<TextStamp> stamps = new List<TextStamp>();
+        private readonly List<Text.TextFragment> absorbed = new List<Text.TextFragment>();
 
         internal Page(Document owner, SharpPage source, int index)
         {
@@ -131,28 +133,40 @@ namespace Aspose.Pdf
         public void Accept(Text.TextFragmentAbsorber absorber)
         {
             absorber.TextFragments.Clear();
+            absorbed.Clear();
             // A page added since the file was read has no text yet.
             var pages = owner.ReadPages();
             if (Index >= pages.Count) return;
             foreach (var run in pages[Index].SelectMany(line => line).Where(r => r.Text != " "))
             {
-                var fragment = new Text.TextFragment(run.Text);
+                var fragment = new Text.TextFragment(run.Text) { Box = run.Box };
                 fragment.TextState.FontStyle = (run.Bold ? Text.FontStyles.Bold : 0) | (run.Italic ? Text.FontStyles.Italic : 0);
+                fragment.TextState.Changed = false;
                 absorber.TextFragments.Add(fragment);
+                absorbed.Add(fragment);
             }
         }
 
         /// <summary>
-        /// Turns the page, then draws its paragraphs and stamps once.
+        /// Turns the page, then draws its paragraphs and stamps once. When a fragment of its text
+        /// was changed, the page's content is replaced by its fragments, each at its place in its
+        /// own font, size, colour and style (the text that this replacement lays out is all a page
+        /// holds).
         /// </summary>
         internal void Render()
         {
             if (PageInfo.IsLandscape && Source.Width.Point < Source.Height.Point && Source.Rotate % 180 == 0)
                 Source.Rotate = (Source.Rotate + 90) % 360;
-            if (Paragraphs.Count == 0 && stamps.Count == 0) return;
+            bool restyled = absorbed.Any(f => f.TextState.Changed);
+            if (Paragraphs.Count == 0 && stamps.Count == 0 && !restyled) return;
             Aspose.InstalledFonts.Install();
-            using (var gfx = XGraphics.FromPdfPage(Source, XGraphicsPdfPageOptions.Append))
+            using (var gfx = XGraphics.FromPdfPage(Source, restyled ? XGraphicsPdfPageOptions.Replace : XGraphicsPdfPageOptions.Append))
             {
+                // In the page's own coordinates, so the text of a turned page stays where it was.
+                if (restyled)
+                    foreach (var fragment in absorbed)
+                        gfx.DrawString(fragment.Text, fragment.TextState.ToXFont(), new XSolidBrush(fragment.TextState.ForegroundColor.Value),
+                            fragment.Box.Left, Source.Height.Point - fragment.Box.Bottom, XStringFormats.BaseLineLeft);
                 // On a turned page, drawing follows the page as it is shown.
                 XSize shown = new XSize(Source.Width.Point, Source.Height.Point);
                 if (Source.Rotate == 90)
@@ -173,6 +187,7 @@ namespace Aspose.Pdf
             }
             Paragraphs.Clear();
             stamps.Clear();
+            absorbed.Clear();
         }
 
         private void DrawStamp(XGraphics gfx, TextStamp stamp, XSize shown)
@@ -347,10 +362,20 @@ namespace Aspose.Pdf.Text
 
     public class TextState
     {
-        public Font Font { get; set; }
-        public float FontSize { get; set; } = 12;
-        public Color ForegroundColor { get; set; } = Color.Black;
-        public FontStyles FontStyle { get; set; }
+        private Font font;
+        private float fontSize = 12;
+        private Color foregroundColor = Color.Black;
+        private FontStyles fontStyle;
+
+        public Font Font { get => font; set { font = value; Changed = true; } }
+        public float FontSize { get => fontSize; set { fontSize = value; Changed = true; } }
+        public Color ForegroundColor { get => foregroundColor; set { foregroundColor = value; Changed = true; } }
+        public FontStyles FontStyle { get => fontStyle; set { fontStyle = value; Changed = true; } }
+
+        /// <summary>
+        /// Set by every change; a page's text is drawn anew only when a fragment of it changed.
+        /// </summary>
+        internal bool Changed { get; set; }
 
         internal XFont ToXFont()
             => new XFont(Font?.FontName ?? Aspose.InstalledFonts.DefaultFamily, FontSize > 0 ? FontSize : 12,
@@ -364,6 +389,10 @@ namespace Aspose.Pdf.Text
 
         public string Text { get; set; }
         public TextState TextState { get; } = new TextState();
+        /// <summary>
+        /// The place of a fragment read from the page, from its baseline up, in PDF points.
+        /// </summary>
+        internal UglyToad.PdfPig.Core.PdfRectangle Box { get; set; }
     }
 
     public class TextFragmentAbsorber

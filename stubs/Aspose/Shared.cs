@@ -1,8 +1,9 @@
 // Part of the stand-in for the Aspose document libraries (they need a paid licence key): what the
 // Words, Cells, Pdf and Html replacements share. Documents are read as text paragraphs (NPOI for
 // Office files, PdfPig for PDFs, HtmlAgilityPack for HTML) and laid out again as plain text on A4
-// pages with PDFsharp. Layout, images, tables and pictures of the source are not kept. Office files
-// encrypted with a password are recognised but not decrypted.
+// pages with PDFsharp; legacy Word files (.doc) give their plain paragraphs through their piece
+// table. Layout, images, tables and pictures of the source are not kept. Office files encrypted
+// with a password are recognised but not decrypted.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,6 +31,10 @@ namespace Aspose
         public string Text;
         public bool Bold;
         public bool Italic;
+        /// <summary>
+        /// A word read from a PDF: its place on the page, from its baseline up, in PDF points.
+        /// </summary>
+        public UglyToad.PdfPig.Core.PdfRectangle Box;
 
         public Run(string text, bool bold = false, bool italic = false)
         {
@@ -166,7 +171,7 @@ namespace Aspose
 
         /// <summary>
         /// True when the file is an Office file locked with a password (an OLE compound file that
-        /// holds an EncryptionInfo stream).
+        /// holds an EncryptionInfo stream, or a legacy Word file whose FIB says it is encrypted).
         /// </summary>
         public static bool IsEncryptedOffice(string path)
         {
@@ -175,7 +180,21 @@ namespace Aspose
                 var head = new byte[8];
                 if (stream.Read(head, 0, 8) < 8 || BitConverter.ToUInt64(head, 0) != 0xE11AB1A1E011CFD0) return false;
                 stream.Position = 0;
-                return new POIFSFileSystem(stream).Root.HasEntry("EncryptionInfo");
+                var fs = new POIFSFileSystem(stream);
+                return fs.Root.HasEntry("EncryptionInfo")
+                    || fs.Root.HasEntry("WordDocument") && (BitConverter.ToUInt16(ReadStream(fs, "WordDocument"), 0x0A) & FibEncrypted) != 0;
+            }
+        }
+
+        private const int FibEncrypted = 0x0100, FibWhichTableStream = 0x0200;
+
+        private static byte[] ReadStream(POIFSFileSystem fs, string name)
+        {
+            using (var input = fs.CreateDocumentInputStream(name))
+            using (var bytes = new MemoryStream())
+            {
+                input.CopyTo(bytes);
+                return bytes.ToArray();
             }
         }
 
@@ -194,6 +213,45 @@ namespace Aspose
                     .Select(p => p.Runs.Select(r => new Run(r.ToString(), r.IsBold, r.IsItalic)).ToList())
                     .ToList();
             }
+        }
+
+        /// <summary>
+        /// The paragraphs of a legacy Word file (.doc), plain text only: the FIB at the start of
+        /// the WordDocument stream says which table stream holds the piece table (in the CLX) and
+        /// how long the main text is; each piece is 8-bit (Windows-1252) or UTF-16 text in the
+        /// WordDocument stream, and a paragraph ends at '\r'.
+        /// </summary>
+        public static List<List<Run>> ReadDoc(string path)
+        {
+            RefuseEncryptedOffice(path);
+            POIFSFileSystem fs;
+            using (var stream = File.OpenRead(path))
+                fs = new POIFSFileSystem(stream);
+            byte[] word = ReadStream(fs, "WordDocument");
+            byte[] table = ReadStream(fs, (BitConverter.ToUInt16(word, 0x0A) & FibWhichTableStream) != 0 ? "1Table" : "0Table");
+            // The 32-byte FibBase is followed by FibRgW, FibRgLw and FibRgFcLcb, each after its
+            // count; ccpText is the fourth FibRgLw value and fcClx the 34th FibRgFcLcb pair.
+            int rgLw = 34 + 2 * BitConverter.ToUInt16(word, 32) + 2;
+            int ccpText = BitConverter.ToInt32(word, rgLw + 12);
+            int clx = BitConverter.ToInt32(word, rgLw + 4 * BitConverter.ToUInt16(word, rgLw - 2) + 2 + 33 * 8);
+            // Prc entries (0x01) come first, then the Pcdt (0x02): its PlcPcd holds n + 1
+            // character positions and n 8-byte piece descriptors.
+            while (table[clx] == 0x01) clx += 3 + BitConverter.ToInt16(table, clx + 1);
+            int pieces = (BitConverter.ToInt32(table, clx + 1) - 4) / 12, cps = clx + 5;
+            var text = new StringBuilder();
+            for (int i = 0; i < pieces; i++)
+            {
+                int count = BitConverter.ToInt32(table, cps + 4 * (i + 1)) - BitConverter.ToInt32(table, cps + 4 * i);
+                uint fc = BitConverter.ToUInt32(table, cps + 4 * (pieces + 1) + 8 * i + 2);
+                text.Append((fc & 0x40000000) != 0
+                    ? CodePagesEncodingProvider.Instance.GetEncoding(1252).GetString(word, (int)(fc & 0x3FFFFFFF) / 2, count)
+                    : Encoding.Unicode.GetString(word, (int)fc, 2 * count));
+            }
+            // Footnotes, headers and the rest follow the main text; other control marks (fields,
+            // cells, pictures) are left out.
+            return text.ToString(0, Math.Min(ccpText, text.Length)).TrimEnd('\r').Split('\r')
+                .Select(p => new List<Run> { new Run(new string(p.Where(c => c == '\t' || !char.IsControl(c)).ToArray())) })
+                .ToList();
         }
 
         /// <summary>
@@ -272,7 +330,7 @@ namespace Aspose
 
         /// <summary>
         /// The words of each page, one paragraph per line, ordered from the top; a word set in a
-        /// bold or italic font keeps that style.
+        /// bold or italic font keeps that style, and each word its place.
         /// </summary>
         public static List<List<List<Run>>> ReadPdfPages(Stream pdf, string password)
         {
@@ -295,7 +353,10 @@ namespace Aspose
                         lastY = word.BoundingBox.Bottom;
                         string font = word.FontName ?? "";
                         lines[lines.Count - 1].Add(new Run(word.Text, font.Contains("Bold", StringComparison.OrdinalIgnoreCase),
-                            font.Contains("Italic", StringComparison.OrdinalIgnoreCase) || font.Contains("Oblique", StringComparison.OrdinalIgnoreCase)));
+                            font.Contains("Italic", StringComparison.OrdinalIgnoreCase) || font.Contains("Oblique", StringComparison.OrdinalIgnoreCase))
+                        {
+                            Box = new UglyToad.PdfPig.Core.PdfRectangle(word.BoundingBox.Left, word.Letters[0].StartBaseLine.Y, word.BoundingBox.Right, word.BoundingBox.Top)
+                        });
                     }
                     pages.Add(lines);
                 }

@@ -1,8 +1,9 @@
 // Stand-in for Aspose.Words (it needs a paid licence key), built on NPOI, PdfPig and
 // HtmlAgilityPack (see Shared.cs): it reads .docx/.docm/.dotx paragraphs with bold and italic,
-// .txt, .rtf (control words taken out), .odt, .pdf text and HTML text, and saves them as a plain
-// PDF or HTML. Legacy binary Word files (.doc), XPS output and password-protected Office files are
-// beyond it and throw an exception that says so. The licence always refuses.
+// legacy .doc paragraphs as plain text (no styles, tables or images), .txt, .rtf (control words
+// taken out), .odt, .pdf text and HTML text, and saves them as a plain PDF or HTML. XPS output and
+// password-protected Office files are beyond it and throw an exception that says so. The licence
+// always refuses.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -64,6 +65,9 @@ namespace Aspose.Words
                 case ".txt":
                     Paragraphs = Aspose.Content.Lines(loadOptions?.Encoding != null
                         ? File.ReadAllText(fileName, loadOptions.Encoding) : File.ReadAllText(fileName));
+                    break;
+                case ".doc":
+                    Paragraphs = Aspose.Content.ReadDoc(fileName);
                     break;
                 case ".rtf":
                     Paragraphs = Aspose.Content.ReadRtf(fileName);

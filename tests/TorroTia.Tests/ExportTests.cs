@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Text;
 using NPOI.HSSF.UserModel;
+using NPOI.POIFS.FileSystem;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using NPOI.XWPF.UserModel;
@@ -29,6 +31,32 @@ namespace TorroTia.Tests
             return path;
         }
 
+        /// <summary>
+        /// A legacy Word file: a FIB of Word 97 sizes and a one-piece CLX over 8-bit text.
+        /// </summary>
+        internal static string LegacyDoc(string path, string body, bool encrypted = false)
+        {
+            var word = new byte[1024 + body.Length];
+            word[0x0B] = (byte)(encrypted ? 1 : 0);
+            BitConverter.GetBytes((ushort)14).CopyTo(word, 32);
+            BitConverter.GetBytes((ushort)22).CopyTo(word, 62);
+            BitConverter.GetBytes(body.Length).CopyTo(word, 76);
+            BitConverter.GetBytes((ushort)93).CopyTo(word, 152);
+            BitConverter.GetBytes(21).CopyTo(word, 422);
+            Encoding.Latin1.GetBytes(body).CopyTo(word, 1024);
+            var table = new MemoryStream();
+            table.WriteByte(2);
+            foreach (int value in new[] { 16, 0, body.Length }) table.Write(BitConverter.GetBytes(value));
+            table.Write(new byte[2]);
+            table.Write(BitConverter.GetBytes(2048 | 0x40000000));
+            table.Write(new byte[2]);
+            var fs = new POIFSFileSystem();
+            fs.CreateDocument(new MemoryStream(word), "WordDocument");
+            fs.CreateDocument(new MemoryStream(table.ToArray()), "0Table");
+            using (var file = File.Create(path)) fs.WriteFileSystem(file);
+            return path;
+        }
+
         private static string Output(OutputSettingsControlViewModel s, string source)
             => Path.Combine(s.OutputPath, Path.GetFileNameWithoutExtension(source) + ".pdf");
 
@@ -43,9 +71,20 @@ namespace TorroTia.Tests
             s.UseFooter = true; s.FooterText = "FOOTERTEXT";
             s.UseBates = true; s.BatesStart = 5; s.BatesIncrement = 2; s.BatesPosition = "Bottom Right";
             s.UseDateStamp = true; s.DateFormat = "yyyy-MM-dd"; s.DatePosition = "Top Left";
-            s.UseFontSettings = true; s.FontName = "No Such Font"; s.FontSize = 9;
+            s.UseFontSettings = true; s.FontName = "DejaVu Serif"; s.FontSize = 9; s.FontColor = "Red";
 
             ExportService.ConvertToPdf(Entry(source), s, 0);
+
+            using (var pdf = PdfDocument.Open(Output(s, source)))
+            {
+                var alphas = pdf.GetPages().SelectMany(p => p.GetWords()).Where(w => w.Text == "alpha").ToList();
+                Assert.Equal(70, alphas.Count);
+                Assert.All(alphas.SelectMany(w => w.Letters), l =>
+                {
+                    Assert.EndsWith("DejaVu Serif", l.FontName);
+                    Assert.Equal((1.0, 0.0, 0.0), l.Color.ToRGBValues());
+                });
+            }
 
             using (var pdf = PdfDocument.Open(Output(s, source)))
             {
@@ -117,6 +156,7 @@ namespace TorroTia.Tests
             using (var w = new StreamWriter(zip.CreateEntry("content.xml").Open()))
                 w.Write("<office:document-content xmlns:office=\"urn:oasis:names:tc:opendocument:xmlns:office:1.0\" xmlns:text=\"urn:oasis:names:tc:opendocument:xmlns:text:1.0\"><office:body><office:text><text:p>word odt</text:p></office:text></office:body></office:document-content>");
             sources.Add(odt);
+            sources.Add(LegacyDoc(Path.Combine(dir, "j.doc"), "word doc\r"));
             var s = Settings();
             string made = Write("made.txt", "word pdf");
             ExportService.ConvertToPdf(Entry(made), s, 0);
@@ -138,7 +178,7 @@ namespace TorroTia.Tests
         {
             var s = Settings();
             Assert.Throws<Exception>(() => ExportService.ConvertToPdf(Entry(Write("x.xyz", "x")), s, 0));
-            Assert.Throws<NotSupportedException>(() => ExportService.ConvertToPdf(Entry(Write("legacy.doc", "x")), s, 0));
+            Assert.Throws<InvalidOperationException>(() => ExportService.ConvertToPdf(Entry(LegacyDoc(Path.Combine(dir, "locked.doc"), "x", encrypted: true)), s, 0));
             Assert.False(File.Exists(Path.Combine(s.OutputPath, "ConversionReport.csv")));
 
             string source = Write("say \"hi\".txt", "alpha");

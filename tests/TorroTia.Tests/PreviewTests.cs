@@ -25,6 +25,11 @@ namespace TorroTia.Tests
 
             Assert.Equal(("<html><body><p><b>Bold &lt;words&gt;</b></p></body></html>", null, false), Preview.LoadPreviewRaw(docx, null));
             Assert.Equal(("plain <text>", null, true), Preview.LoadPreviewRaw(txt, null));
+            string legacy = ExportTests.LegacyDoc(Path.Combine(dir, "c.doc"), "First\rSecond\r");
+            Assert.Equal(("<html><body><p>First</p><p>Second</p></body></html>", null, false), Preview.LoadPreviewRaw(legacy, null));
+            string csv = Path.Combine(dir, "d.csv");
+            File.WriteAllText(csv, "\"Smith, J\",\"say \"\"hi\"\"\"");
+            Assert.Contains("<tr><td>Smith, J</td><td>say &quot;hi&quot;</td></tr>", Preview.LoadPreviewRaw(csv, null).htmlContent);
         }
 
         [Fact]
