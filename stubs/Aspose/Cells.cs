@@ -2,8 +2,9 @@
 // the sheets of .xlsx/.xlsm/.xltx/.xls workbooks as text cells and .csv files split on commas (a
 // field in double quotes is one cell, "" in it one quote; a line break inside quotes still ends
 // the row), and saves them as a plain PDF (one line per row) or as HTML (a table per sheet).
-// Page setup is kept but not applied; XPS output and password-protected workbooks throw. The
-// licence always refuses.
+// A workbook encrypted with a password is decrypted by NPOI with the LoadOptions password (a wrong
+// or missing one throws). Page setup is kept but not applied; XPS output throws. The licence
+// always refuses.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -124,10 +125,9 @@ namespace Aspose.Cells
                 Worksheets.Add(sheet);
                 return;
             }
-            Aspose.Content.RefuseEncryptedOffice(file);
             using (var stream = File.OpenRead(file))
             {
-                IWorkbook workbook = WorkbookFactory.Create(stream);
+                IWorkbook workbook = WorkbookFactory.Create(stream, loadOptions?.Password, true);
                 var formatter = new DataFormatter();
                 var evaluator = workbook.GetCreationHelper().CreateFormulaEvaluator();
                 for (int s = 0; s < workbook.NumberOfSheets; s++)

@@ -3,7 +3,8 @@
 // Office files, PdfPig for PDFs, HtmlAgilityPack for HTML) and laid out again as plain text on A4
 // pages with PDFsharp; legacy Word files (.doc) give their plain paragraphs through their piece
 // table. Layout, images, tables and pictures of the source are not kept. Office files encrypted
-// with a password are recognised but not decrypted.
+// with a password (EncryptionInfo) are decrypted with NPOI and the password given; an encrypted
+// legacy .doc is recognised but refused.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,6 +15,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using HtmlAgilityPack;
+using NPOI.POIFS.Crypt;
 using NPOI.POIFS.FileSystem;
 using NPOI.XWPF.UserModel;
 using PdfSharp.Drawing;
@@ -204,10 +206,26 @@ namespace Aspose
                 throw new InvalidOperationException("The file is password-protected and cannot be opened: " + path);
         }
 
-        public static List<List<Run>> ReadDocx(string path)
+        /// <summary>
+        /// The file to read: the file itself, or the package of an Office file encrypted with a
+        /// password (an EncryptionInfo stream), decrypted with that password.
+        /// </summary>
+        public static Stream OpenDecrypted(string path, string password)
         {
-            RefuseEncryptedOffice(path);
+            if (!IsEncryptedOffice(path)) return File.OpenRead(path);
+            POIFSFileSystem fs;
             using (var stream = File.OpenRead(path))
+                fs = new POIFSFileSystem(stream);
+            if (!fs.Root.HasEntry("EncryptionInfo")) RefuseEncryptedOffice(path);
+            Decryptor decryptor = Decryptor.GetInstance(new EncryptionInfo(fs));
+            if (string.IsNullOrEmpty(password) || !decryptor.VerifyPassword(password))
+                throw new InvalidOperationException("The password is wrong or missing: " + path);
+            return decryptor.GetDataStream(fs);
+        }
+
+        public static List<List<Run>> ReadDocx(string path, string password)
+        {
+            using (var stream = OpenDecrypted(path, password))
             {
                 return new XWPFDocument(stream).Paragraphs
                     .Select(p => p.Runs.Select(r => new Run(r.ToString(), r.IsBold, r.IsItalic)).ToList())

@@ -1,9 +1,10 @@
 // Stand-in for Aspose.Words (it needs a paid licence key), built on NPOI, PdfPig and
 // HtmlAgilityPack (see Shared.cs): it reads .docx/.docm/.dotx paragraphs with bold and italic,
 // legacy .doc paragraphs as plain text (no styles, tables or images), .txt, .rtf (control words
-// taken out), .odt, .pdf text and HTML text, and saves them as a plain PDF or HTML. XPS output and
-// password-protected Office files are beyond it and throw an exception that says so. The licence
-// always refuses.
+// taken out), .odt, .pdf text and HTML text, and saves them as a plain PDF or HTML. A .docx
+// encrypted with a password is decrypted with the LoadOptions password (a wrong or missing one
+// throws). XPS output and an encrypted .doc are beyond it and throw an exception that says so. The
+// licence always refuses.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -60,7 +61,7 @@ namespace Aspose.Words
                 case ".docx":
                 case ".docm":
                 case ".dotx":
-                    Paragraphs = Aspose.Content.ReadDocx(fileName);
+                    Paragraphs = Aspose.Content.ReadDocx(fileName, loadOptions?.Password);
                     break;
                 case ".txt":
                     Paragraphs = Aspose.Content.Lines(loadOptions?.Encoding != null

@@ -131,6 +131,25 @@ namespace TorroTia.Tests
         }
 
         [Fact]
+        public void OfficeFilesEncryptedWithAPasswordOpenWithIt()
+        {
+            string fixtures = Path.Combine(AppContext.BaseDirectory, "Fixtures");
+            var s = Settings();
+            var entry = Entry(Path.Combine(fixtures, "sealed.docx"));
+            entry.PasswordRaw = "Sesam-42";
+
+            ExportService.ConvertToPdf(entry, s, 0);
+
+            using (var pdf = PdfDocument.Open(Output(s, entry.FilePath)))
+                Assert.Contains("Sealed letter words", string.Join(" ", pdf.GetPage(1).GetWords().Select(w => w.Text)));
+            Assert.EndsWith("\"Success\"", Report(s)[^1]);
+            entry.PasswordRaw = "wrong";
+            Assert.Contains("password is wrong", Assert.Throws<InvalidOperationException>(() => ExportService.ConvertToPdf(entry, s, 0)).Message);
+            var (html, _, _) = TreeViewControlViewModel.PreviewServiceRaw.LoadPreviewRaw(Path.Combine(fixtures, "sealed.xlsx"), "Sesam-42");
+            Assert.Contains("salary", html);
+        }
+
+        [Fact]
         public void EachInputKindConverts()
         {
             var sources = new[]
