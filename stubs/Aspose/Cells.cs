@@ -3,8 +3,8 @@
 // field in double quotes is one cell, "" in it one quote; a line break inside quotes still ends
 // the row), and saves them as a plain PDF (one line per row) or as HTML (a table per sheet).
 // A workbook encrypted with a password is decrypted by NPOI with the LoadOptions password (a wrong
-// or missing one throws). Page setup is kept but not applied; XPS output throws. The licence
-// always refuses.
+// or missing one throws); an encrypted legacy .xls is recognised but refused. Page setup is kept
+// but not applied; XPS output throws. The licence always refuses.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -125,9 +125,9 @@ namespace Aspose.Cells
                 Worksheets.Add(sheet);
                 return;
             }
-            using (var stream = File.OpenRead(file))
+            using (var stream = Aspose.Content.OpenDecrypted(file, loadOptions?.Password))
             {
-                IWorkbook workbook = WorkbookFactory.Create(stream, loadOptions?.Password, true);
+                IWorkbook workbook = WorkbookFactory.Create(stream, null, true);
                 var formatter = new DataFormatter();
                 var evaluator = workbook.GetCreationHelper().CreateFormulaEvaluator();
                 for (int s = 0; s < workbook.NumberOfSheets; s++)

@@ -4,7 +4,7 @@
 // pages with PDFsharp; legacy Word files (.doc) give their plain paragraphs through their piece
 // table. Layout, images, tables and pictures of the source are not kept. Office files encrypted
 // with a password (EncryptionInfo) are decrypted with NPOI and the password given; an encrypted
-// legacy .doc is recognised but refused.
+// legacy .doc or .xls is recognised but refused.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -184,11 +184,22 @@ namespace Aspose
                 stream.Position = 0;
                 var fs = new POIFSFileSystem(stream);
                 return fs.Root.HasEntry("EncryptionInfo")
-                    || fs.Root.HasEntry("WordDocument") && (BitConverter.ToUInt16(ReadStream(fs, "WordDocument"), 0x0A) & FibEncrypted) != 0;
+                    || fs.Root.HasEntry("WordDocument") && (BitConverter.ToUInt16(ReadStream(fs, "WordDocument"), 0x0A) & FibEncrypted) != 0
+                    || fs.Root.HasEntry("Workbook") && HasFilePass(ReadStream(fs, "Workbook"));
             }
         }
 
-        private const int FibEncrypted = 0x0100, FibWhichTableStream = 0x0200;
+        private const int FibEncrypted = 0x0100, FibWhichTableStream = 0x0200, FilePass = 0x002F;
+
+        /// <summary>
+        /// Whether a BIFF8 Workbook stream is encrypted: a FilePass record follows its first record
+        /// (the BOF), each record being a 2-byte id and a 2-byte length before its data.
+        /// </summary>
+        private static bool HasFilePass(byte[] workbook)
+        {
+            int next = workbook.Length < 4 ? 0 : 4 + BitConverter.ToUInt16(workbook, 2);
+            return next + 2 <= workbook.Length && BitConverter.ToUInt16(workbook, next) == FilePass;
+        }
 
         private static byte[] ReadStream(POIFSFileSystem fs, string name)
         {
@@ -208,7 +219,8 @@ namespace Aspose
 
         /// <summary>
         /// The file to read: the file itself, or the package of an Office file encrypted with a
-        /// password (an EncryptionInfo stream), decrypted with that password.
+        /// password (an EncryptionInfo stream), decrypted with that password into memory (NPOI's
+        /// WorkbookFactory does not recognise the decrypting stream itself).
         /// </summary>
         public static Stream OpenDecrypted(string path, string password)
         {
@@ -220,7 +232,11 @@ namespace Aspose
             Decryptor decryptor = Decryptor.GetInstance(new EncryptionInfo(fs));
             if (string.IsNullOrEmpty(password) || !decryptor.VerifyPassword(password))
                 throw new InvalidOperationException("The password is wrong or missing: " + path);
-            return decryptor.GetDataStream(fs);
+            var package = new MemoryStream();
+            using (var data = decryptor.GetDataStream(fs))
+                data.CopyTo(package);
+            package.Position = 0;
+            return package;
         }
 
         public static List<List<Run>> ReadDocx(string path, string password)

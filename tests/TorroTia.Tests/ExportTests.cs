@@ -147,6 +147,8 @@ namespace TorroTia.Tests
             Assert.Contains("password is wrong", Assert.Throws<InvalidOperationException>(() => ExportService.ConvertToPdf(entry, s, 0)).Message);
             var (html, _, _) = TreeViewControlViewModel.PreviewServiceRaw.LoadPreviewRaw(Path.Combine(fixtures, "sealed.xlsx"), "Sesam-42");
             Assert.Contains("salary", html);
+            var (_, message, _) = TreeViewControlViewModel.PreviewServiceRaw.LoadPreviewRaw(Path.Combine(fixtures, "sealed.xls"), "Sesam-42");
+            Assert.Contains("password-protected", message);
         }
 
         [Fact]
