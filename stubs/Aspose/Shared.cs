@@ -173,7 +173,8 @@ namespace Aspose
 
         /// <summary>
         /// True when the file is an Office file locked with a password (an OLE compound file that
-        /// holds an EncryptionInfo stream, or a legacy Word file whose FIB says it is encrypted).
+        /// holds an EncryptionInfo stream, a legacy Word file whose FIB says it is encrypted, or a
+        /// legacy workbook with a FilePass record).
         /// </summary>
         public static bool IsEncryptedOffice(string path)
         {
