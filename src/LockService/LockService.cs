@@ -139,11 +139,9 @@ namespace LockService
             // Default result is a single empty string, not an empty array.
             string[] lockedFiles = new[] { "" };
 
-            // This returns whenever LockAllFilesInFolder is set or Recursive is false. The later
-            // branches can run only with Recursive true and LockAllFilesInFolder false.
-            if (request.LockAllFilesInFolder ||
-                (!request.LockAllFilesInFolder &&
-                 request.Recursive == false))
+            // Neither all files nor recursive: there is nothing to lock.
+            if (!request.LockAllFilesInFolder &&
+                 request.Recursive == false)
             {
                 return new LockResult(request.Path, request.Path, lockedFiles);
             }

@@ -65,23 +65,30 @@ namespace TorroTia.Tests
         }
 
         [Fact]
-        public void LockFilesOrFoldersReturnsThePathWithoutLockingAnything()
+        public void LockFilesOrFoldersLocksTheFileOnlyWhenItLocksAllWithoutRecursion()
         {
             string dir = Directory.CreateTempSubdirectory().FullName;
             string file = Path.Combine(dir, "a.txt");
             File.WriteAllText(file, "alpha");
             string e = "txt";
-            foreach (bool lockAll in new[] { true, false })
-            {
-                var result = new LockService.LockService().LockFilesOrFolders(new[] { file }, "pw", true, lockAll,
+            LockService.LockService.LockResult Lock(bool recursive, bool lockAll)
+                => new LockService.LockService().LockFilesOrFolders(new[] { file }, "pw", recursive, lockAll,
                     true, true, true, true, true, true, true, true, true, true, true, true, true, true, true, true, true, true, true, true, true, true,
                     e, e, e, e, e, e, e, e, e, e, e, e, e, e, e, e, e, e, e, e, e, e);
+            foreach (var (recursive, lockAll) in new[] { (true, true), (true, false), (false, false) })
+            {
+                var result = Lock(recursive, lockAll);
 
                 Assert.Equal(file, result.DirectoryPath);
                 Assert.Equal(file, result.FilePath);
                 Assert.Equal(new[] { "" }, result.LockedFiles);
                 Assert.Equal("alpha", File.ReadAllText(file));
             }
+
+            Assert.Equal(new[] { file }, Lock(false, true).LockedFiles);
+            Assert.NotEqual("alpha", File.ReadAllText(file));
+            new FileProtectionViewModel().Unlock(file, "pw");
+            Assert.Equal("alpha", File.ReadAllText(file));
         }
     }
 }
