@@ -174,7 +174,9 @@ namespace TorroTia.Services
                 // file.Encoding is not used here.
                 string htmlContent = File.ReadAllText(file.FilePath);
                 var pdfSaveOpts = new Aspose.Html.Saving.PdfSaveOptions();
-                using (var htmlDoc = new Aspose.Html.HTMLDocument(htmlContent, "text/html"))
+                // The second argument is the base URI, so relative images and stylesheets resolve
+                // next to the file.
+                using (var htmlDoc = new Aspose.Html.HTMLDocument(htmlContent, file.FilePath))
                 {
                     Aspose.Html.Converters.Converter.ConvertHTML(htmlDoc, pdfSaveOpts, outputPath);
                 }
@@ -200,7 +202,7 @@ namespace TorroTia.Services
 
         public static void ApplyPdfEnhancements(string tempPdf, string finalPdf, OutputSettingsControlViewModel s, FileEntry file)
         {
-            PdfDocument document = new PdfDocument(tempPdf);
+            using PdfDocument document = new PdfDocument(tempPdf);
             // The counter advances only on pages that get a number. For example, start 1 with
             // increment 2 gives 1, 3, 5.
             int pageNumber = s.BatesStart;
@@ -246,14 +248,14 @@ namespace TorroTia.Services
                     {
                         try
                         {
-                            // These are exact equality tests, so a fragment that is both bold and
-                            // italic matches neither and becomes Regular.
-                            bool isB = tf.TextState.FontStyle == Aspose.Pdf.Text.FontStyles.Bold;
-                            bool isI = tf.TextState.FontStyle == Aspose.Pdf.Text.FontStyles.Italic;
+                            // Flag tests, so a fragment that is both bold and italic keeps both.
+                            bool isB = tf.TextState.FontStyle.HasFlag(Aspose.Pdf.Text.FontStyles.Bold);
+                            bool isI = tf.TextState.FontStyle.HasFlag(Aspose.Pdf.Text.FontStyles.Italic);
                             tf.TextState.Font = Aspose.Pdf.Text.FontRepository.FindFont(s.FontName);
                             tf.TextState.FontSize = s.FontSize;
                             tf.TextState.ForegroundColor = GetColor(s.FontColor);
-                            if (isB) tf.TextState.FontStyle = Aspose.Pdf.Text.FontStyles.Bold;
+                            if (isB && isI) tf.TextState.FontStyle = Aspose.Pdf.Text.FontStyles.Bold | Aspose.Pdf.Text.FontStyles.Italic;
+                            else if (isB) tf.TextState.FontStyle = Aspose.Pdf.Text.FontStyles.Bold;
                             else if (isI) tf.TextState.FontStyle = Aspose.Pdf.Text.FontStyles.Italic;
                             else tf.TextState.FontStyle = Aspose.Pdf.Text.FontStyles.Regular;
                         }

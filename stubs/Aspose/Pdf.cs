@@ -240,7 +240,7 @@ namespace Aspose.Pdf
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class Document
+    public class Document : IDisposable
     {
         private readonly SharpDocument source;
         private readonly byte[] bytes;
@@ -275,6 +275,8 @@ namespace Aspose.Pdf
         }
 
         public bool IsEncrypted { get; }
+
+        public void Dispose() => source?.Dispose();
 
         internal SharpDocument Source => source;
 
