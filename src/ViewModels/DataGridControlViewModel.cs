@@ -127,7 +127,7 @@ namespace TorroTia.ViewModels
                   "Writer |*.odt|" +
                   "Excel |*.xls;*.xlsx;*.xlsm;*.xlsb;*.xltx|" +
                   "OpenOffice Workbook |*.ods|" +
-                  "MS-Powerpoint |*.ppt;*.pptx;*.pptm;*.pptsx;*.potx;*.potm|" +
+                  "MS-Powerpoint |*.ppt;*.pptx;*.pptm;*.ppsx;*.potx;*.potm|" +
                   "OpenOffice Presentation |*.odp|" +
                   "Portable Document Format |*.pdf|" +
                   "Html file |*.htm;*.html"
@@ -142,7 +142,7 @@ namespace TorroTia.ViewModels
 
                 // Each file is probed on a worker thread. Only the Add is marshalled, because an
                 // ObservableCollection bound to the grid must be changed on the UI thread.
-                await Task.Run(() =>
+                var task = Task.Run(() =>
                 {
                     foreach (var path in filePaths)
                     {
@@ -164,9 +164,20 @@ namespace TorroTia.ViewModels
                     }
                 });
 
-                // Nothing resets this if Task.Run throws, for instance when a selected file
-                // vanishes before FileInfo reads it. In that case IsLoading stays true.
-                IsLoading = false;
+                // A selected file that vanished or cannot be read stops the batch; the files
+                // before it stay listed.
+                try
+                {
+                    await task;
+                }
+                catch (Exception ex)
+                {
+                    StyledMessageBox.Show(Application.Current.MainWindow, "Błąd", ex.Message, MessageBoxButtons.Ok);
+                }
+                finally
+                {
+                    IsLoading = false;
+                }
             }
         }
 
@@ -233,12 +244,14 @@ namespace TorroTia.ViewModels
                     });
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // An unreadable folder in the subtree or a file that vanished stops the scan.
+                StyledMessageBox.Show(Application.Current.MainWindow, "Błąd", ex.Message, MessageBoxButtons.Ok);
             }
             finally
             {
-                // Runs on every exit path, including a cancelled dialog and an exception swallowed
+                // Runs on every exit path, including a cancelled dialog and an exception shown
                 // above, so the loading state is always cleared.
                 IsLoading = false;
             }
