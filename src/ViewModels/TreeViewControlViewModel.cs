@@ -66,12 +66,18 @@ namespace TorroTia.ViewModels
             => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
 
         /// <summary>
+        /// Counts the loads started, so that only the newest one fills the pane.
+        /// </summary>
+        private int _previewLoad;
+
+        /// <summary>
         /// Fire-and-forget from the SelectedItem setter, so every failure is turned into a red
-        /// error text here instead of escaping. Two quick selections can both run; the one that
-        /// finishes last sets PreviewContent.
+        /// error text here instead of escaping. Two quick selections can both run; only the one
+        /// started last sets PreviewContent and clears the loading flag.
         /// </summary>
         private async Task LoadPreviewSafeAsync(TreeItem item)
         {
+            int load = ++_previewLoad;
             try
             {
                 IsPreviewLoading = true;
@@ -97,6 +103,8 @@ namespace TorroTia.ViewModels
                     // Conversion runs on a pool thread so the UI stays responsive. The isRaw flag
                     // is not used here.
                     var (html, message, isRaw) = await Task.Run(() => PreviewServiceRaw.LoadPreviewRaw(item.Path, item.Password));
+                    if (load != _previewLoad)
+                        return;
 
                     // An empty message means success; a message means the conversion failed or the
                     // type is unsupported, and html is then null.
@@ -119,8 +127,9 @@ namespace TorroTia.ViewModels
             }
             finally
             {
-                // Runs on success and failure alike, so the loading flag never stays set.
-                IsPreviewLoading = false;
+                // Runs on success and failure alike; a newer load still running keeps the flag.
+                if (load == _previewLoad)
+                    IsPreviewLoading = false;
             }
         }
 
