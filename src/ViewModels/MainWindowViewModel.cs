@@ -461,6 +461,7 @@ namespace TorroTia.ViewModels
                                 file.OutputPasswordRaw = PasswordVM.GlobalOutputPasswordRaw;
                             }
                             StartExportStep5();
+                            UpdateFooterInfo();
                             return;
                         }
 
@@ -470,6 +471,7 @@ namespace TorroTia.ViewModels
                             return;
                         }
                         StartExportStep5();
+                        UpdateFooterInfo();
                         return;
                     }
 
