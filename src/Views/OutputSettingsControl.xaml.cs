@@ -111,8 +111,8 @@ namespace TorroTia.Views
         private void MarginTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             // This check sees only the newly typed characters, not the whole box, so the LostFocus
-            // handler still has to clamp and fix the full text.
-            e.Handled = !NumericTextRegex.IsMatch(e.Text);
+            // handler still has to clamp and fix the full text. The point lets 2.5 be typed.
+            e.Handled = !NumericTextRegex.IsMatch(e.Text) && e.Text != ".";
         }
 
         private void BatesIncrementUp_Click(object sender, RoutedEventArgs e)
@@ -158,7 +158,7 @@ namespace TorroTia.Views
         {
             try
             {
-                var folderDlg = new System.Windows.Forms.FolderBrowserDialog
+                using var folderDlg = new System.Windows.Forms.FolderBrowserDialog
                 {
                     Description = "Select Output Folder",
                     ShowNewFolderButton = true
