@@ -21,10 +21,10 @@ namespace TorroTia.ViewModels
         public string Status { get => _status; set { _status = value; OnPropertyChanged(nameof(Status)); OnPropertyChanged(nameof(StatusIcon)); OnPropertyChanged(nameof(StatusColor)); } }
 
         private PackIconFontAwesomeKind _statusIcon;
-        public PackIconFontAwesomeKind StatusIcon { get => _statusIcon; set { _statusIcon = value; } }
+        public PackIconFontAwesomeKind StatusIcon { get => _statusIcon; set { _statusIcon = value; OnPropertyChanged(nameof(StatusIcon)); } }
 
         private Brush _statusColor;
-        public Brush StatusColor { get => _statusColor; set { _statusColor = value; } }
+        public Brush StatusColor { get => _statusColor; set { _statusColor = value; OnPropertyChanged(nameof(StatusColor)); } }
 
         public void UpdateStatus(string newStatus)
         {
