@@ -495,8 +495,16 @@ namespace TorroTia.ViewModels
                     break;
                 case 4:
                     // In step 4, Next opens the output folder through the shell. It is enabled
-                    // only once the export reports completion, or after a cancel.
-                    Process.Start(new ProcessStartInfo { FileName = OutputSettingsVM.OutputPath, UseShellExecute = true });
+                    // only once the export reports completion, or after a cancel. When every file
+                    // failed before it was written, the folder was never made; as in the other
+                    // Open methods, a failure to open is swallowed rather than ending the program.
+                    try
+                    {
+                        Process.Start(new ProcessStartInfo { FileName = OutputSettingsVM.OutputPath, UseShellExecute = true });
+                    }
+                    catch
+                    {
+                    }
                     UpdateFooterInfo();
                     break;
             }
