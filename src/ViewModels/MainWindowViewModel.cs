@@ -461,7 +461,6 @@ namespace TorroTia.ViewModels
                                 file.OutputPasswordRaw = PasswordVM.GlobalOutputPasswordRaw;
                             }
                             StartExportStep5();
-                            UpdateFooterInfo();
                             return;
                         }
 
@@ -471,7 +470,6 @@ namespace TorroTia.ViewModels
                             return;
                         }
                         StartExportStep5();
-                        UpdateFooterInfo();
                         return;
                     }
 
@@ -480,7 +478,6 @@ namespace TorroTia.ViewModels
                     if (!OutputSettingsVM.AddPasswordOnOutput)
                     {
                         StartExportStep5();
-                        UpdateFooterInfo();
                         return;
                     }
 
@@ -684,6 +681,7 @@ namespace TorroTia.ViewModels
             IsNextEnabled = false;
             BackButtonText = CancelExportText;
             IsBackVisible = true;
+            UpdateFooterInfo();
 
             // The handler stays attached to this export view model for its lifetime. After any
             // change that leaves Next enabled, Back switches to starting a new export.
