@@ -11,14 +11,11 @@ namespace TorroTia
         public static string ProductVersion { get; set; } = "1.0.0";
         public static event PropertyChangedEventHandler StaticPropertyChanged;
         /// <summary>
-        /// Raised with a null sender because the members are static; nothing in the shown code
-        /// calls it, so static bindings get no updates from here.
+        /// Raised with a null sender because the members are static; nothing calls it, so static
+        /// bindings get no updates from here.
         /// </summary>
-        private static void OnStaticPropertyChanged(Object propertyName) {
-            PropertyChangedEventHandler t = StaticPropertyChanged;
-            if (t == null)
-                return;
-            t(null, new PropertyChangedEventArgs((string)propertyName));
+        private static void OnStaticPropertyChanged(string propertyName) {
+            StaticPropertyChanged?.Invoke(null, new PropertyChangedEventArgs(propertyName));
         }
         private static string caption = "";
         /// <summary>

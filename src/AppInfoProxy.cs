@@ -23,9 +23,7 @@ namespace TorroTia
         }
         private void OnPropertyChanged(string propertyName)
         {
-            PropertyChangedEventHandler t = this.PropertyChanged;
-            if (t!=null)
-                t(this, new PropertyChangedEventArgs(propertyName));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

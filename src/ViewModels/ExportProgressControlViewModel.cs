@@ -251,10 +251,7 @@ namespace TorroTia.ViewModels
 
         protected void OnPropertyChanged(string n)
         {
-            PropertyChangedEventHandler changed = PropertyChanged;
-            if (changed == null)
-                return;
-            changed(this, new PropertyChangedEventArgs(n));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(n));
         }
 
         #endregion

@@ -347,16 +347,12 @@ namespace TorroTia.ViewModels
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
-        /// Copies the delegate into a local before the null check so that a subscriber removed on
-        /// another thread between the check and the call cannot leave a null reference to invoke.
         /// With no subscribers this does nothing, which is what happens to every setter call made
         /// from the constructor.
         /// </summary>
         private void NotifyPropertyChange( string name )
         {
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler == null) return;
-            handler(this, new PropertyChangedEventArgs(name));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
         }
         #endregion
     }

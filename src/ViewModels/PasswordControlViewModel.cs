@@ -184,14 +184,7 @@ namespace TorroTia.ViewModels
 
         public void OnPropertyChanged(string n)
         {
-            // The handler is copied first so an unsubscribe between the check and the call cannot
-            // leave a null delegate.
-            PropertyChangedEventHandler pc = PropertyChanged;
-
-            if (pc != null)
-            {
-                pc(this, new PropertyChangedEventArgs(n));
-            }
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(n));
         }
     }
 }
