@@ -62,7 +62,7 @@ namespace TorroTia
         public string Password
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get => ShowPassword ? _passwordRaw : new string((char)9679, _passwordRaw?.Length ?? 0);
+            get => ShowPassword ? _passwordRaw : new string('●', _passwordRaw?.Length ?? 0);
         }
         private bool _showPassword;
         public bool ShowPassword
@@ -91,7 +91,7 @@ namespace TorroTia
         public string OutputPassword
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get => ShowOutputPassword ? _outputPasswordRaw : new string((char)9679, _outputPasswordRaw?.Length ?? 0);
+            get => ShowOutputPassword ? _outputPasswordRaw : new string('●', _outputPasswordRaw?.Length ?? 0);
         }
         private bool _showOutputPassword;
         public bool ShowOutputPassword
@@ -119,7 +119,7 @@ namespace TorroTia
         public string OutputConfirmPassword
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get => ShowOutputConfirmPassword ? _outputConfirmPasswordRaw : new string((char)9679, _outputConfirmPasswordRaw?.Length ?? 0);
+            get => ShowOutputConfirmPassword ? _outputConfirmPasswordRaw : new string('●', _outputConfirmPasswordRaw?.Length ?? 0);
         }
         private bool _showOutputConfirmPassword;
         public bool ShowOutputConfirmPassword

@@ -267,7 +267,7 @@ namespace TorroTia.Services
             return textBlock;
         }
 
-        public static System.ValueTuple<string, string> LoadPreviewRaw(string filePath, string password = null)
+        public static (string, string) LoadPreviewRaw(string filePath, string password = null)
         {
             try
             {

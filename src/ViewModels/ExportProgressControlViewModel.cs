@@ -238,7 +238,7 @@ namespace TorroTia.ViewModels
                 i++;
                 // Progress is computed from attempted files, successes and failures alike, so it
                 // moves even when a file fails. Example: 2 of 4 done gives 50.
-                ProgressValue = ((double)i / (double)TotalCount) * 100;
+                ProgressValue = (double)i / TotalCount * 100;
             }
 
         }
