@@ -9,10 +9,8 @@ namespace TorroTia
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // Anything that is not a bool, null included, is shown rather than hidden.
-            if (!(value is bool)) return  Visibility.Visible; else {
-                bool v =(bool) value;
-                return (v?Visibility.Collapsed:Visibility.Visible);
-            }
+            if (!(value is bool)) return Visibility.Visible;
+            return (bool)value ? Visibility.Collapsed : Visibility.Visible;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

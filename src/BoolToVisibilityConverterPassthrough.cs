@@ -10,10 +10,8 @@ namespace TorroTia
         {
             // Anything that is not a bool, null included, is hidden, the opposite default to the
             // inverting converter.
-            if (!(value is bool)) return Visibility.Collapsed; else {
-                bool v = (bool)value;
-                return (v? Visibility.Visible : Visibility.Collapsed);
-            }
+            if (!(value is bool)) return Visibility.Collapsed;
+            return (bool)value ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

@@ -150,38 +150,32 @@ namespace TorroTia.Services
         // --- CONVERTERS (Word, Cells, HTML, Plain Word, Text) ---
         private static void ConvertWithWords(FileEntry file, string outputPath)
         {
-            string sourcePath = file.FilePath;
             var loadOpts = new Aspose.Words.LoadOptions();
             loadOpts.Encoding = file.Encoding;
             loadOpts.Password = file.PasswordRaw;
-            new Aspose.Words.Document(sourcePath, loadOpts).Save(outputPath, Aspose.Words.SaveFormat.Pdf);
+            new Aspose.Words.Document(file.FilePath, loadOpts).Save(outputPath, Aspose.Words.SaveFormat.Pdf);
         }
 
         private static void ConvertWithCells(FileEntry file, string outputPath)
         {
-            string sourcePath = file.FilePath;
             var wbOpts = new Aspose.Cells.LoadOptions();
             wbOpts.Encoding = file.Encoding;
             wbOpts.Password = file.PasswordRaw;
-            new Aspose.Cells.Workbook(sourcePath, wbOpts).Save(outputPath, Aspose.Cells.SaveFormat.Pdf);
+            new Aspose.Cells.Workbook(file.FilePath, wbOpts).Save(outputPath, Aspose.Cells.SaveFormat.Pdf);
         }
 
         private static void ConvertHtml(FileEntry file, string outputPath)
         {
-            try
+            // ReadAllText picks the encoding from a byte order mark and otherwise reads UTF-8.
+            // file.Encoding is not used here.
+            string htmlContent = File.ReadAllText(file.FilePath);
+            var pdfSaveOpts = new Aspose.Html.Saving.PdfSaveOptions();
+            // The second argument is the base URI, so relative images and stylesheets resolve
+            // next to the file.
+            using (var htmlDoc = new Aspose.Html.HTMLDocument(htmlContent, file.FilePath))
             {
-                // ReadAllText picks the encoding from a byte order mark and otherwise reads UTF-8.
-                // file.Encoding is not used here.
-                string htmlContent = File.ReadAllText(file.FilePath);
-                var pdfSaveOpts = new Aspose.Html.Saving.PdfSaveOptions();
-                // The second argument is the base URI, so relative images and stylesheets resolve
-                // next to the file.
-                using (var htmlDoc = new Aspose.Html.HTMLDocument(htmlContent, file.FilePath))
-                {
-                    Aspose.Html.Converters.Converter.ConvertHTML(htmlDoc, pdfSaveOpts, outputPath);
-                }
+                Aspose.Html.Converters.Converter.ConvertHTML(htmlDoc, pdfSaveOpts, outputPath);
             }
-            catch { throw; }
         }
 
         private static void ConvertWithWordsDefault(FileEntry file, string outputPath)
@@ -213,13 +207,12 @@ namespace TorroTia.Services
                 page.PageInfo.IsLandscape = string.Equals(s.Orientation, "Landscape", StringComparison.OrdinalIgnoreCase);
                 // Only "Landscape", matched case-insensitively, gives landscape. Any other value,
                 // including null, gives portrait.
-                Aspose.Pdf.PageInfo pageInfo = page.PageInfo;
                 Aspose.Pdf.MarginInfo margin = new Aspose.Pdf.MarginInfo();
                 margin.Left = s.MarginLeft;
                 margin.Right = s.MarginRight;
                 margin.Top = s.MarginTop;
                 margin.Bottom = s.MarginBottom;
-                pageInfo.Margin = margin;
+                page.PageInfo.Margin = margin;
 
                 // textState stays null when fonts are off or no font is found. Stamps then keep
                 // their default font but still get the size and colour.

@@ -178,8 +178,7 @@ namespace TorroTia.ViewModels
         {
             // Export runs off the UI thread; the code after the await runs only once the loop has
             // ended, whether it finished, was cancelled or hit the cap.
-            var task = Task.Run(() => ExportOrReplaceFile());
-            await task;
+            await Task.Run(() => ExportOrReplaceFile());
             IsExportCompleted = true;
             ProgressText = "文档导出已完成";
             _messageBoxService.Show("提示", "文档导出任务已完成!", MessageBoxButtons.Ok);

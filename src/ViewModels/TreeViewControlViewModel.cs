@@ -456,9 +456,7 @@ namespace TorroTia.ViewModels
             // Genau EIN Child-Enumerator, der alles abdeckt:
             foreach (var f in files)
             {
-                var parent = root.Children;
-
-                var n = new TreeItem
+                var leaf = new TreeItem
                 {
                     Name = f.FileName,
                     Path = f.FilePath,
@@ -466,7 +464,7 @@ namespace TorroTia.ViewModels
                     PasswordProtected = f.IsPasswordRequired,
                     Password = f.PasswordRaw
                 };
-                parent.Add(n);
+                root.Children.Add(leaf);
             }
 
             // Wir übergeben nur root.

@@ -29,10 +29,8 @@ namespace TorroTia.Views
         {
             HideAll();
 
-            // Concatenating with empty strings leaves the markup unchanged; a null html becomes an
-            // empty string here.
-            string document = string.Concat("", html, "");
-            Browser.NavigateToString(document);
+            // A null html becomes an empty string here.
+            Browser.NavigateToString(html ?? "");
             Browser.Visibility = Visibility.Visible;
         }
 
