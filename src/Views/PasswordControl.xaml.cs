@@ -44,7 +44,7 @@ namespace TorroTia.Views
         public event PropertyChangedEventHandler PropertyChanged;
         public void OnPropertyChanged(string name) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
 
-        private void Secret_TextChanged_1(object sender, RoutedEventArgs e)
+        private void Secret_Loaded(object sender, RoutedEventArgs e)
         {
             var tb = sender as PasswordBox;
             var entry = tb?.Tag as FileEntry;
@@ -58,20 +58,20 @@ namespace TorroTia.Views
                 tb.Password = entry.OutputPasswordRaw;
             }
         }
-        private void EditPassword_TextChanged(object sender, RoutedEventArgs e)
+        private void ConfirmSecret_Loaded(object sender, RoutedEventArgs e)
         {
             var tb = sender as PasswordBox;
             var entry = tb?.Tag as FileEntry;
 
             if (entry != null)
             {
-                // Same copy as above, but for the restore password. The
-                // Secret_PasswordChanged_Reset handler then writes that same value back.
+                // Same copy as above, but for the confirmation. The
+                // ConfirmSecret_PasswordChanged handler then writes that same value back.
                 tb.Password = entry.OutputConfirmPasswordRaw;
             }
         }
 
-        private void FileEntry_ToggleVisibility_Me(object sender, MouseButtonEventArgs e)
+        private void FileEntry_ToggleConfirmVisibility(object sender, MouseButtonEventArgs e)
         {
             var icon = sender as PackIconFontAwesome;
             var entry = icon?.Tag as FileEntry;
@@ -80,7 +80,7 @@ namespace TorroTia.Views
                 entry.ShowOutputConfirmPassword = !entry.ShowOutputConfirmPassword;
             }
         }
-        private void Secret_PasswordChanged_Reset(object sender, RoutedEventArgs e)
+        private void ConfirmSecret_PasswordChanged(object sender, RoutedEventArgs e)
         {
             var pb = sender as PasswordBox;
             var entry = pb?.Tag as FileEntry;
@@ -91,7 +91,7 @@ namespace TorroTia.Views
             }
         }
 
-        private void InputPassword_TextChanged(object sender, RoutedEventArgs e)
+        private void InputPassword_Loaded(object sender, RoutedEventArgs e)
         {
             var tb = sender as PasswordBox;
             if (tb == null)
@@ -103,13 +103,13 @@ namespace TorroTia.Views
             if (vm != null)
             {
                 // Fills the overall input box from the view model, since Password has no binding.
-                // Setting it raises InputPassword_PasswordChanged_1, which stores the same value
+                // Setting it raises InputPassword_PasswordChanged, which stores the same value
                 // back.
                 tb.Password = vm.GlobalOutputPasswordRaw;
             }
         }
 
-        private void InputPassword_PasswordChanged_1(object sender, RoutedEventArgs e)
+        private void InputPassword_PasswordChanged(object sender, RoutedEventArgs e)
         {
             var pb = sender as PasswordBox;
             if (pb == null)
@@ -123,7 +123,7 @@ namespace TorroTia.Views
             }
         }
 
-        private void PackIconFontAwesome_MouseDown_1(object sender, MouseButtonEventArgs e)
+        private void InputPasswordEye_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // Any sender other than the icon is ignored, so the toggle cannot fire from another
             // element routing the same event.
@@ -138,7 +138,7 @@ namespace TorroTia.Views
                 vm.ShowGlobalOutputPassword = !vm.ShowGlobalOutputPassword;
             }
         }
-        private void PackIconFontAwesome_MouseDown(object sender, MouseButtonEventArgs e)
+        private void OutputPasswordEye_MouseDown(object sender, MouseButtonEventArgs e)
         {
             if (!(sender is PackIconFontAwesome))
             {
@@ -152,7 +152,7 @@ namespace TorroTia.Views
             }
         }
 
-        private void OutputPassword_TextChanged(object sender, RoutedEventArgs e)
+        private void OutputPassword_Loaded(object sender, RoutedEventArgs e)
         {
             var tb = sender as PasswordBox;
             if (tb == null)
