@@ -447,8 +447,8 @@ namespace TorroTia.ViewModels
                     // returns to the settings.
                     if (IsOnPasswordScreen)
                     {
-                        // A common password overwrites NewPassword on every file, but only after
-                        // it passes validation.
+                        // A common password overwrites OutputPasswordRaw on every file, but only
+                        // after it passes validation.
                         if (PasswordVM.ApplySamePassword)
                         {
                             if (!PasswordVM.IsGlobalValid)
@@ -460,7 +460,7 @@ namespace TorroTia.ViewModels
                             {
                                 file.OutputPasswordRaw = PasswordVM.GlobalOutputPasswordRaw;
                             }
-                            StartExportStep5();
+                            StartExport();
                             return;
                         }
 
@@ -469,7 +469,7 @@ namespace TorroTia.ViewModels
                             _messageBoxService.Show("Uwaga", "Nadaj pierw hasła do plików.", MessageBoxButtons.Ok);
                             return;
                         }
-                        StartExportStep5();
+                        StartExport();
                         return;
                     }
 
@@ -477,7 +477,7 @@ namespace TorroTia.ViewModels
                     // from the settings screen.
                     if (!OutputSettingsVM.AddPasswordOnOutput)
                     {
-                        StartExportStep5();
+                        StartExport();
                         return;
                     }
 
@@ -650,7 +650,7 @@ namespace TorroTia.ViewModels
             }
         }
 
-        #region Step 5 Start export
+        #region Start export
         CancellationTokenSource _cts;
         List<FileEntry> _originalFileList;
         private ExportProgressControlViewModel _exportProgressVm;
@@ -659,7 +659,7 @@ namespace TorroTia.ViewModels
         /// Runs the export with a snapshot of FileList. In trial mode the user is warned but the
         /// export still runs.
         /// </summary>
-        void StartExportStep5()
+        void StartExport()
         {
             if (!AppInfo.IsActivated)
             {
