@@ -18,8 +18,8 @@ namespace TorroTia
             MessageBoxResultEx result = MessageBoxResultEx.None;
             owner.Dispatcher.Invoke(() => {
                 MessageBoxControl control = new MessageBoxControl(title, message, buttons);
-                DialogHost Dialog = new DialogHost(control) { Owner = owner };
-                Dialog.ShowDialog();
+                DialogHost dialog = new DialogHost(control) { Owner = owner };
+                dialog.ShowDialog();
                 result = control.Result;
             });
             return result;

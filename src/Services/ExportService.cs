@@ -12,7 +12,7 @@ using TorroTia.ViewModels;
 using PdfDocument = Aspose.Pdf.Document;
 using PdfPage = Aspose.Pdf.Page;
 using PdfStamp = Aspose.Pdf.TextStamp;
-using PdfF = Aspose.Pdf.Text.Font;
+using PdfFont = Aspose.Pdf.Text.Font;
 using PdfState = Aspose.Pdf.Text.TextState;
 using PdfAbsorber = Aspose.Pdf.Text.TextFragmentAbsorber;
 
@@ -219,7 +219,7 @@ namespace TorroTia.Services
                 PdfState textState = null;
                 if (s.UseFontSettings)
                 {
-                    PdfF baseFont = Aspose.Pdf.Text.FontRepository.FindFont(s.FontName);
+                    PdfFont baseFont = Aspose.Pdf.Text.FontRepository.FindFont(s.FontName);
                     if (baseFont != null)
                     {
                         textState = new PdfState();
@@ -242,14 +242,14 @@ namespace TorroTia.Services
                         try
                         {
                             // Flag tests, so a fragment that is both bold and italic keeps both.
-                            bool isB = tf.TextState.FontStyle.HasFlag(Aspose.Pdf.Text.FontStyles.Bold);
-                            bool isI = tf.TextState.FontStyle.HasFlag(Aspose.Pdf.Text.FontStyles.Italic);
+                            bool isBold = tf.TextState.FontStyle.HasFlag(Aspose.Pdf.Text.FontStyles.Bold);
+                            bool isItalic = tf.TextState.FontStyle.HasFlag(Aspose.Pdf.Text.FontStyles.Italic);
                             tf.TextState.Font = Aspose.Pdf.Text.FontRepository.FindFont(s.FontName);
                             tf.TextState.FontSize = s.FontSize;
                             tf.TextState.ForegroundColor = GetColor(s.FontColor);
-                            if (isB && isI) tf.TextState.FontStyle = Aspose.Pdf.Text.FontStyles.Bold | Aspose.Pdf.Text.FontStyles.Italic;
-                            else if (isB) tf.TextState.FontStyle = Aspose.Pdf.Text.FontStyles.Bold;
-                            else if (isI) tf.TextState.FontStyle = Aspose.Pdf.Text.FontStyles.Italic;
+                            if (isBold && isItalic) tf.TextState.FontStyle = Aspose.Pdf.Text.FontStyles.Bold | Aspose.Pdf.Text.FontStyles.Italic;
+                            else if (isBold) tf.TextState.FontStyle = Aspose.Pdf.Text.FontStyles.Bold;
+                            else if (isItalic) tf.TextState.FontStyle = Aspose.Pdf.Text.FontStyles.Italic;
                             else tf.TextState.FontStyle = Aspose.Pdf.Text.FontStyles.Regular;
                         }
                         catch { }
@@ -411,15 +411,15 @@ namespace TorroTia.Services
         {
             foreach (PdfPage page in document.Pages)
             {
-                var w = new PdfStamp("CONFIDENTIAL") { HorizontalAlignment = Aspose.Pdf.HorizontalAlignment.Center, VerticalAlignment = Aspose.Pdf.VerticalAlignment.Center, RotateAngle = 45, Opacity = 20 };
+                var watermark = new PdfStamp("CONFIDENTIAL") { HorizontalAlignment = Aspose.Pdf.HorizontalAlignment.Center, VerticalAlignment = Aspose.Pdf.VerticalAlignment.Center, RotateAngle = 45, Opacity = 20 };
                 // If Arial is not found, the watermark keeps the stamp's default font, size and
                 // colour.
-                PdfF _f = Aspose.Pdf.Text.FontRepository.FindFont("Arial");
-                if (_f != null) {
-                    w.TextState.Font = _f; w.TextState.FontSize = 50;
-                    w.TextState.ForegroundColor = Aspose.Pdf.Color.FromArgb(120, 120, 120);
+                PdfFont font = Aspose.Pdf.Text.FontRepository.FindFont("Arial");
+                if (font != null) {
+                    watermark.TextState.Font = font; watermark.TextState.FontSize = 50;
+                    watermark.TextState.ForegroundColor = Aspose.Pdf.Color.FromArgb(120, 120, 120);
                 }
-                page.AddStamp(w);
+                page.AddStamp(watermark);
             }
         }
 

@@ -133,22 +133,22 @@ namespace TorroTia.Services
                 Aspose.Cells.Workbook wb = null;
                 if (!string.IsNullOrEmpty(password))
                 {
-                    Aspose.Cells.LoadOptions wbOpsw = new Aspose.Cells.LoadOptions();
-                    wbOpsw.Password = password;
-                    wb = new Aspose.Cells.Workbook(path, wbOpsw);
+                    Aspose.Cells.LoadOptions loadOptions = new Aspose.Cells.LoadOptions();
+                    loadOptions.Password = password;
+                    wb = new Aspose.Cells.Workbook(path, loadOptions);
                 }
                 else
                 {
                     wb = new Aspose.Cells.Workbook(path, new Aspose.Cells.LoadOptions());
                 }
 
-                Aspose.Cells.HtmlSaveOptions so = new Aspose.Cells.HtmlSaveOptions(Aspose.Cells.SaveFormat.Html);
-                so.ExportImagesAsBase64 = true;
-                so.ExportGridLines = true;
+                Aspose.Cells.HtmlSaveOptions saveOptions = new Aspose.Cells.HtmlSaveOptions(Aspose.Cells.SaveFormat.Html);
+                saveOptions.ExportImagesAsBase64 = true;
+                saveOptions.ExportGridLines = true;
 
                 using (var ms = new MemoryStream())
                 {
-                    wb.Save(ms, so);
+                    wb.Save(ms, saveOptions);
                     ms.Position = 0;
                     return GetWebBrowserPreview(new StreamReader(ms).ReadToEnd());
                 }
@@ -271,9 +271,9 @@ namespace TorroTia.Services
         {
             try
             {
-                FrameworkElement w = LoadPreview(filePath, password);
-                if (w is WebBrowser) return ("HTML", null);
-                if (w is System.Windows.Controls.TextBlock tb) return (tb.Text, null);
+                FrameworkElement preview = LoadPreview(filePath, password);
+                if (preview is WebBrowser) return ("HTML", null);
+                if (preview is System.Windows.Controls.TextBlock tb) return (tb.Text, null);
                 return ("Binary", null);
             }
             catch (System.Exception ex)

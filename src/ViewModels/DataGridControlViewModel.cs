@@ -314,11 +314,11 @@ namespace TorroTia.ViewModels
             PasswordStatus isProtected = PasswordStatus.NotProtected;
             // The extension is lowered so the switch cases match regardless of the file name's
             // case.
-            var tempfile = System.IO.Path.GetExtension(fullpath).ToLower();
+            var extension = System.IO.Path.GetExtension(fullpath).ToLower();
 
             try
             {
-                switch (tempfile)
+                switch (extension)
                 {
                     case ".doc":
                     case ".docx":

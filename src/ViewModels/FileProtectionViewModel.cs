@@ -123,7 +123,7 @@ namespace TorroTia.ViewModels
             try
             {
                 // Einzeldatei
-                if (File.Exists(sourcePath) && internalFileEvaluations(Path.GetExtension(sourcePath).ToLower()))
+                if (File.Exists(sourcePath) && IsListedExtension(Path.GetExtension(sourcePath).ToLower()))
                 {
                     // String.GetHashCode is not stable across processes in .NET Framework 64-bit,
                     // so the temp folder name can change between runs.
@@ -135,7 +135,7 @@ namespace TorroTia.ViewModels
                     string? content = null;
                     // This checks the configured lists for ".txt" and not the type of the source
                     // file. It passes only when ALL is true, because list entries carry no dot.
-                    if (internalFileEvaluations(".txt") && File.Exists(targetFile))
+                    if (IsListedExtension(".txt") && File.Exists(targetFile))
                     {
                         content = File.ReadAllText(targetFile);
                     }
@@ -206,7 +206,7 @@ namespace TorroTia.ViewModels
         /// configured list. The PowerPoint list is included, but PowerPoint files are still decided
         /// by the ALL flag.
         /// </summary>
-        private bool internalFileEvaluations(string extension)
+        private bool IsListedExtension(string extension)
         {
             try
             {

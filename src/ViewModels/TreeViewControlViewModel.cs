@@ -474,16 +474,16 @@ namespace TorroTia.ViewModels
         /// <summary>
         /// Marks the given item and all its descendants as checked, depth first.
         /// </summary>
-        private void PrintTree(TreeItem item)
+        private void CheckTree(TreeItem item)
         {
             item.IsChecked = true;
             foreach (var entry in item.Children)
             {
-                PrintTree(entry);
+                CheckTree(entry);
             }
         }
 
-        private static string NormalizeJsonString(string text)
+        private static string RemoveInvalidXmlChars(string text)
         {
             StringBuilder sb = new StringBuilder(text.Length);
 
