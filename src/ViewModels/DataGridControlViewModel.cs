@@ -360,9 +360,7 @@ namespace TorroTia.ViewModels
 
         protected void OnPropertyChanged(string prop)
         {
-            // The local check skips raising when nothing is subscribed.
-            if (PropertyChanged is null) return;
-            PropertyChanged(this, new PropertyChangedEventArgs(prop));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(prop));
         }
     }
 }
